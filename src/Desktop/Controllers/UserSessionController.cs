@@ -376,7 +376,7 @@ namespace Desktop.Controllers
         [HttpDelete]
         public async Task<bool> DeleteMaterial(Guid id)
         {
-            var material = _context.Materials.Find(id);
+            var material = _context.Materials.Include(m => m.Images).FirstOrDefault(m => m.Id == id);
 
             if (material != null)
             {

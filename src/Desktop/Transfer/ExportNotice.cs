@@ -2,7 +2,6 @@ using Desktop.DTO;
 using Desktop.Model;
 using Desktop.Model.Abstract;
 using Desktop.Storage;
-using Desktop.Utilities.Helpers;
 using Desktop.Utilities.Model.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

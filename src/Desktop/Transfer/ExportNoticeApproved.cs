@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using Desktop.Model;
 using Desktop.Model.Dictionaries;
 using Aspose.Words;
-using Aspose.Words.Drawing;
 using Desktop.Storage;
 
 namespace Desktop.Transfer

@@ -34,9 +34,8 @@ namespace Desktop.Transfer
         /// </summary>
         public async Task<UserSession> Import(string rootDir, string sourcePath)
         {
-            // The method is async void and is not awaited, so its deletions can still be running
-            // while the import below continues.
-            DeletePreviousImportedData();
+            // The earlier data is gone before the import below starts.
+            await DeletePreviousImportedData();
 
             var log = new StringBuilder();
             using var zipStream = File.Open(sourcePath, FileMode.Open);
@@ -189,7 +188,7 @@ namespace Desktop.Transfer
             _context.Set<T>().UpdateRange(upd);
         }
 
-        private async void DeletePreviousImportedData()
+        private async Task DeletePreviousImportedData()
         {
             _context.UserSessions.RemoveRange(_context.UserSessions);
             await _context.SaveChangesAsync();
