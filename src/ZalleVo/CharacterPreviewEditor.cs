@@ -19,6 +19,31 @@ public sealed class CharacterPreviewEditor : Grid {
     Point dragStart;
     double dragX, dragY, dragFit;
 
+    public CharacterPreviewEditor(Member member, bool mine, double baseHeight, double baseClip, Slider scale, Slider x, Slider y, Func<CharacterExposure> exposure) {
+        (this.member, this.mine, this.baseHeight, this.baseClip, this.scale, this.x, this.y, this.exposure) = (member, mine, baseHeight, baseClip, scale, x, y, exposure);
+        initialBounds = Rect.Empty;
+        MinWidth = 320;
+        MinHeight = 360;
+        stage = new Canvas { ClipToBounds = true, Background = Theme.Soft };
+        boundary = new Rectangle { Stroke = Theme.Accent, StrokeThickness = 1.5, StrokeDashArray = new DoubleCollection { 4, 3 }, IsHitTestVisible = false };
+        stage.Children.Add(boundary);
+        Children.Add(stage);
+        // The wheel zooms; dragging moves the character in content units.
+        stage.MouseWheel += (_, e) => { Zoom(e.Delta); e.Handled = true; };
+        stage.MouseLeftButtonDown += (_, e) => { dragStart = e.GetPosition(stage); dragX = x.Value; dragY = y.Value; dragFit = FitScale; stage.CaptureMouse(); };
+        stage.MouseMove += (_, e) => { if (!stage.IsMouseCaptured) return; var at = e.GetPosition(stage); MoveFrom(dragX, dragY, at.X - dragStart.X, at.Y - dragStart.Y, dragFit); };
+        stage.MouseLeftButtonUp += (_, _) => stage.ReleaseMouseCapture();
+    }
+
+    /// <summary>
+    /// Draws the preview and keeps it in step with its sliders and the stage size.
+    /// </summary>
+    public void Start() {
+        foreach (var slider in new[] { scale, x, y }) slider.ValueChanged += (_, _) => Refresh();
+        stage.SizeChanged += (_, _) => Refresh();
+        Refresh();
+    }
+
     public Rect ImageBounds { get; private set; }
     public Rect FrameBounds { get; private set; }
     public double FitScale { get; private set; }

@@ -1,3 +1,4 @@
+global using CharacterAvatar = ZalleVo.CharacterProfile;
 using System.Text.Json;
 
 namespace ZalleVo;
@@ -11,4 +12,12 @@ public class CharacterProfile {
     public bool IsDefault { get; set; }
     public string[] Kinds { get; set; } = [];
     public long Revision { get; set; }
+    /// <summary>
+    /// "preset" (a preset colour, named in Preset) or "custom"; ShareMode tells how a shared one
+    /// may be used.
+    /// </summary>
+    public string Kind { get; set; } = "";
+    public string Preset { get; set; } = "";
+    public string ShareMode { get; set; } = "";
 }
+

@@ -18,7 +18,7 @@ public partial class Lounge:Window {
     /// Fetches avatar images for the visible room's members, the current user and, outside home
     /// mode, recent direct-message partners. Images are cached as base64 strings.
     /// </summary>
-    private async Task LoadAvatarAssets(Snapshot value) { value.Me.Typing = InputTyping; var rooms = homeMode ? value.Rooms.FirstOrDefault(r => r.Direct) : value.Rooms.FirstOrDefault(r => r.Id == (selected?.RoomId ?? "")) ?? value.Rooms.FirstOrDefault();
+    private async Task LoadAvatarAssets(Snapshot value) { value.Me.Typing = InputTyping; var rooms = homeMode ? value.Rooms.FirstOrDefault(r => r.Direct) : value.Rooms.FirstOrDefault(r => r.Id == (selected ?? "")) ?? value.Rooms.FirstOrDefault();
         // At most eight unblocked members plus the current user, kept as a set so duplicates
         // collapse.
         var wanted = (rooms?.Members.Where(m => !m.Blocked).Take(8) ?? Enumerable.Empty<Member>()).Append(value.Me).Select(m => m.Id).ToHashSet();

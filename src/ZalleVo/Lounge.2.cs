@@ -42,8 +42,8 @@ public partial class Lounge : Window
     var meta=new TextBlock{Text=m.At.ToLocalTime().ToString("HH:mm")+(UnreadCount(room,m)>0?$" · 안 읽음 {UnreadCount(room,m)}":""),Foreground=Theme.Muted,FontSize=9};
     var bubbleContent=new StackPanel{Children={name,meta}};
     var bubble=new Border{Child=bubbleContent,Background=mine?Theme.Own:Theme.Soft,CornerRadius=new(8),Padding=new(11,8,11,8),Margin=new(2,4,2,4),HorizontalAlignment=mine?HorizontalAlignment.Right:HorizontalAlignment.Left};
-    var menu=new ContextMenu();var report=new MenuItem{Header="메시지 신고"};report.Click+=async(_,_)=>await SubmitReport(server,snapshot.Me.Id,room.Id,m.Id,snapshot.Me.Id,"message");menu.Items.Add(report);
-    if(!mine){var block=new MenuItem{Header="사용자 차단"};block.Click+=async(_,_)=>{if(MessageBox.Show("이 사용자를 차단하시겠습니까?","차단",MessageBoxButton.YesNo)==MessageBoxResult.Yes){await SubmitAction(server,snapshot.Me.Id,m.UserId);await Refresh();}};menu.Items.Add(block);}
+    var menu=new ContextMenu();var report=new MenuItem{Header="메시지 신고"};report.Click+=async(_,_)=>await Report(m.UserId,m.Id);menu.Items.Add(report);
+    if(!mine){var block=new MenuItem{Header="사용자 차단"};block.Click+=async(_,_)=>{if(MessageBox.Show("이 사용자를 차단하시겠습니까?","차단",MessageBoxButton.YesNo)==MessageBoxResult.Yes){await Action(()=>Post("/api/blocks",new{targetId=m.UserId}));await Refresh();}};menu.Items.Add(block);}
     bubble.ContextMenu=menu;logs.Children.Add(bubble);
    }
   }
@@ -57,7 +57,7 @@ public partial class Lounge : Window
    if(room is not null){
    var candidates=PeerActivity.Select(room,snapshot.Me.Id,Clock);
    var baseHeight=PeerBaseHeight(candidates.Count)*display.RoomScale;
-   var facts=candidates.Select(c=>new PeerActorEntry(c.Member,c.Message,baseHeight,PeerMode(c))).ToArray();
+   var facts=candidates.Select(c=>new PeerActorEntry(c.Member.Id,JsonSerializer.Serialize(new{c.Member.Name,c.Member.CharacterId,c.Member.CharacterName,c.Member.AvatarRevision,c.Member.Typing,Last=c.Last?.Id,baseHeight,Mode=PeerMode(c)}),c.At,()=>Actor(c.Member,c.Last,baseHeight,false))).ToArray();
    actors.Sync(room.Id,facts);
    var last=room.Messages.LastOrDefault(x=>!x.System);
    var selfKey=selected+JsonSerializer.Serialize(new{RoomMe.Name,RoomMe.UserName,RoomMe.CharacterId,RoomMe.CharacterName,RoomMe.AvatarRevision,RoomMe.Typing,RoomMe.LocalEmotion,HasAvatar=RoomMe.Avatar is not null,Variants=RoomMe.AvatarVariants.Keys.OrderBy(k=>k).ToArray(),Size=CharacterSize(RoomMe),MessageId=last?.Id,Text=last?.Text,Emotion=last?.Emotion,Balloon=BubbleMessages.Active(last,Clock),
@@ -72,26 +72,26 @@ public partial class Lounge : Window
   var summaryKey=selected+display.RoomScale+JsonSerializer.Serialize(display.PeerExposure)+display.PeerOffsetY+display.PeerOffsetX+JsonSerializer.Serialize(snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-48)).Select(x=>new{x.Id,x.Title,x.At,x.Unread,last=x.Messages.LastOrDefault(),Members=x.Members.Select(m=>new{m.Id,m.Name,m.CharacterId,m.AvatarRevision,HasAvatar=m.Avatar is not null})}));
   if(summaryKey!=lastSummaries){lastSummaries=summaryKey;summaries.Children.Clear();
    // Up to five of the newest rooms from the last 72 hours are taken, then shown oldest first.
-   foreach(var room in snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-72)).OrderByDescending(x=>x.At).Take(5).OrderBy(x=>x.At)){
+   foreach(var recent in snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-72)).OrderByDescending(x=>x.At).Take(5).OrderBy(x=>x.At)){
     var card=new StackPanel{Orientation=Orientation.Horizontal,VerticalAlignment=VerticalAlignment.Bottom,Margin=new(3)};
-    var last=room.Messages.LastOrDefault();
+    var last=recent.Messages.LastOrDefault();
     // The card width is clamped to 40..105. For example, Width 1000 gives 500/5-65=35, which
     // becomes 40.
     var body=new StackPanel{Width=Math.Clamp((Width-410-90)/5-65,40,105)};
-    var titleText=new TextBlock{Text=room.Title,Foreground=Theme.Ink,FontSize=11,TextTrimming=TextTrimming.CharacterEllipsis};
+    var titleText=new TextBlock{Text=recent.Title,Foreground=Theme.Ink,FontSize=11,TextTrimming=TextTrimming.CharacterEllipsis};
     var titleRow=new DockPanel();
-    if(room.Unread>0){var badge=new Border{Background=System.Windows.Media.Brushes.IndianRed,CornerRadius=new CornerRadius(8),Padding=new Thickness(4,1,4,1),Child=new TextBlock{Text=room.Unread>99?"99+":room.Unread.ToString(),Foreground=System.Windows.Media.Brushes.White,FontSize=9}};DockPanel.SetDock(badge,Dock.Right);titleRow.Children.Add(badge);}
+    if(recent.Unread>0){var badge=new Border{Background=System.Windows.Media.Brushes.IndianRed,CornerRadius=new CornerRadius(8),Padding=new Thickness(4,1,4,1),Child=new TextBlock{Text=recent.Unread>99?"99+":recent.Unread.ToString(),Foreground=System.Windows.Media.Brushes.White,FontSize=9}};DockPanel.SetDock(badge,Dock.Right);titleRow.Children.Add(badge);}
     titleRow.Children.Add(titleText);body.Children.Add(titleRow);
     // Only the newest message determines its preview in a recent-history card,
     // so it shows for a short time rather than being constantly refilled.
    if(last is not null&&(Clock-last.At).TotalMinutes<2)body.Children.Add(new TextBlock{Text=last.Name+"\n"+last.Text,FontSize=11,Foreground=Theme.Ink,TextWrapping=TextWrapping.Wrap,MaxHeight=52});
    var summary=Panel(body);summary.Opacity=.65;summary.MouseEnter+=(_,_)=>summary.Opacity=1;summary.MouseLeave+=(_,_)=>summary.Opacity=.65;card.Children.Add(summary);
     // The preview avatar falls back from the last sender to the first member, then to the user.
-    var member=room.Members.FirstOrDefault(m=>m.Id==last?.UserId)??room.Members.FirstOrDefault()??snapshot.Me;
+    var member=recent.Members.FirstOrDefault(m=>m.Id==last?.UserId)??recent.Members.FirstOrDefault()??snapshot.Me;
     card.Children.Add(Avatar.Make(member,last?.Emotion??"neutral",72*display.RoomScale,true));
    // Clearing every cache key forces the log, actors, self actor and cards to rebuild for the
-   // newly selected room.
-   card.MouseLeftButtonUp+=(_,_)=>{selected=room.Id;following=true;lastRender=lastLog=lastActors=lastSummaries=lastSelfActor="";Render();};
+   // newly selected recent.
+   card.MouseLeftButtonUp+=(_,_)=>{selected=recent.Id;following=true;lastRender=lastLog=lastActors=lastSummaries=lastSelfActor="";Render();};
     summaries.Children.Add(card);}}
   if(demo)status.Text="시연 모드 · 실제 메시지는 전송되지 않습니다";
  }

@@ -219,41 +219,44 @@ namespace ZalleVo
                 Topmost = true,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
+            dm menu = new() { abd = this, w = w };
             StackPanel p = new() { Margin = new(15) }; w.Content = new ScrollViewer { Content = p };
             p.Children.Add(new TextBlock { Text = "유저 닉네임 · " + snapshot.Me.Name, TextWrapping = TextWrapping.Wrap });
-            p.Children.Add(Button("업데이트 확인 · 0.8.32", async (_, _) => await CheckUpdate()));
-            p.Children.Add(Button("유저 닉네임 수정", (_, _) => { string? name = Ask("유저 닉네임 수정", "유저 닉네임을 입력하세요.", snapshot.Me.Name); if (name != null) Option(() => Post("/api/profile", new { name = name })); }));
+            p.Children.Add(Button("업데이트 확인 · 0.8.32", async (_, _) => await ClientUpdate.Check(this)));
+            p.Children.Add(Button("유저 닉네임 수정", menu.EditNickname));
             p.Children.Add(Button("캐릭터 관리 · 최대20개", (_, _) => { List<AvatarChoice> choices = new() { new("", "기본 당근 컬러") }; foreach (string color in ColorNames.Order) choices.Add(new(color, ColorNames.Map[color])); foreach (CharacterAvatar a in snapshot.Characters.Where(a => a.Kind == "preset" && ColorNames.Order.Contains(a.Preset))) choices.Add(new(a.Id, a.Name + " 외형 따라하기")); choices.AddRange(snapshot.Characters.Where(a => a.Kind == "custom").Select(a => new AvatarChoice(a.Id, a.Name))); choices.AddRange(snapshot.SharedCharacters.Select(a => new AvatarChoice(a.Id, a.Name + (a.ShareMode == "editable" ? " (편집 공유)" : " (사용만 공유)")))); CharacterDialog dialog = new() { Owner = this }; dialog.Load(Current != null && Current.AllowSharedCharacters, Current == null ? null : Current.Id, Current != null && !Current.MyCharacterOptOut, RoomMe.Name, RoomMe.Bio, RoomMe.Emotion, RoomMe.AvatarVariants.Count, false, choices); Floating.Prepare(dialog, false); if (dialog.ShowDialog() == true) Option(() => Post("/api/characters", new { type = "create", name = dialog.Name.Text, bio = dialog.Bio.Text, emotion = EmotionValue(dialog.Emotion), avatar = dialog.Avatar!.SelectedValue, roomId = Current?.Id, shareToRoom = dialog.ShareRoom!.IsChecked == true, shareMode = dialog.Mode!.SelectedIndex == 0 ? "use" : "editable", myOptOut = dialog.OptOut!.IsChecked == true })); }));
-            p.Children.Add(Button("환경설정 · 로그창", (_, _) => Setting()));
-            p.Children.Add(Button("감정표현 단축키 설정", (_, _) => EmotionBindings()));
+            p.Children.Add(Button("환경설정 · 로그창", (_, _) => DisplayOptions()));
+            p.Children.Add(Button("감정표현 단축키 설정", (_, _) => EmotionShortcutOptions()));
             p.Children.Add(Button("감정 / 타이핑 이미지 등록", (_, _) => AvatarOptions()));
-            p.Children.Add(Button("친구 요청", (_, _) => { string? user = Ask("친구 요청", "상대 ID 또는 닉네임을 입력하세요."); if (user != null) Option(() => Post("/api/friends", new { user = user })); }));
-            foreach (Member request in snapshot.Requests) p.Children.Add(Button(request.Name + " · 친구 요청 수락", (_, _) => Option(() => Post("/api/friends", new { accept = request.Id }))));
-            p.Children.Add(Button("현재 방 공개 / 비공개 설정", (_, _) => Option(() => Post($"/api/rooms/{Current!.Id}", new { isPublic = !Current.IsPublic }))));
+            p.Children.Add(Button("친구 요청", menu.RequestFriend));
+            foreach (Member request in snapshot.Requests) p.Children.Add(Button(request.Name + " · 친구 요청 수락", new RequestEntry { request = request, owner = menu }.Accept));
+            p.Children.Add(Button("현재 방 공개 / 비공개 설정", menu.OpenRoomOptions));
             p.Children.Add(Button("단체방 만들기", (_, _) => CreateRoom()));
             foreach (Member item in snapshot.Friends)
             {
                 StackPanel row = new() { Orientation = Orientation.Horizontal };
+                FriendEntry entry = new() { friend = item, owner = menu };
                 row.Children.Add(new TextBlock { Text = item.Name, Width = 90, VerticalAlignment = VerticalAlignment.Center });
-                row.Children.Add(Button("개인 대화", (_, _) => Option(() => Post("/api/rooms", new { type = "direct", friend = item.Id }))));
-                Button invite = Button("현재 방 초대", (_, _) => Option(() => Post($"/api/rooms/{Current!.Id}", new { invite = item.Id })));
+                row.Children.Add(Button("개인 대화", entry.StartChat));
+                Button invite = Button("현재 방 초대", entry.Invite);
                 // Inviting needs an open group room. The button is disabled when no room is open
                 // or the room is direct.
                 invite.IsEnabled = Current != null && !Current.Direct;
                 invite.ToolTip = "단체 채팅방을 연 뒤 친구를 초대하세요."; row.Children.Add(invite); p.Children.Add(row);
             }
             p.Children.Add(new Separator());
-            foreach (Room item in snapshot.Rooms.OrderByDescending(r => r.At)) p.Children.Add(Button(item.Title + " · 안 읽음 " + item.Unread, (_, _) => Option(() => Post($"/api/rooms/{item.Id}", new { select = true }))));
-            p.Children.Add(Button("현재 방 퇴장", (_, _) => Option(() => { if (MessageBox.Show("정말 나가시겠습니까? 재입장 시 이전 대화는 알려지지 않습니다.", "퇴장", MessageBoxButton.YesNo) == MessageBoxResult.Yes) return Post($"/api/rooms/{Current!.Id}", new { leave = true }); return Task.CompletedTask; })));
+            foreach (Room item in snapshot.Rooms.OrderByDescending(r => r.At)) p.Children.Add(Button(item.Title + " · 안 읽음 " + item.Unread, new RoomEntry { room = item, owner = menu }.Open));
+            p.Children.Add(Button("현재 방 퇴장", menu.LeaveRoom));
             Button alwaysOnTop = Button("", (_, _) => { });
-            // This handler is attached after the button is created so that it can update the
+            // The handler is attached after the button is created so that it can update the
             // button's own label.
-            alwaysOnTop.Click += (_, _) => { Topmost = !Topmost; alwaysOnTop.Content = Topmost ? "항상 앞에 있기 끄기" : "항상 앞에 있기"; };
-            alwaysOnTop.Content = Topmost ? "항상 앞에 있기 끄기" : "항상 앞에 있기"; p.Children.Add(alwaysOnTop);
-            p.Children.Add(Button("로그아웃", (_, _) => Option(() => Post("/api/logout", new { }))));
-            // Cancelling lifetime also stops the event listener and any uploads that use its
-            // token.
-            p.Children.Add(Button("프로그램 종료", (_, _) => lifetime.Cancel()));
+            menu.alwaysOnTop = alwaysOnTop;
+            alwaysOnTop.Click += menu.ToggleAlwaysOnTop;
+            menu.UpdateAlwaysOnTop(); p.Children.Add(alwaysOnTop);
+            p.Children.Add(Button("로그아웃", menu.Logout));
+            // Closing the window cancels lifetime, which also stops the event listener and any
+            // uploads that use its token.
+            p.Children.Add(Button("프로그램 종료", menu.Quit));
             ArrangeMenu(w, p, section);
             Floating.Prepare(w, w.Title == "이세계톡 · 로그인");
             w.ShowDialog();

@@ -67,13 +67,13 @@ public partial class Lounge : Window
         var previewRoom = Current ?? snapshot.Rooms.FirstOrDefault(x => x.Members.Count > 0);
         // Up to five other members of the room are used, excluding the user. If none exist, a
         // placeholder is shown so the preview is never empty.
-        var members = previewRoom?.Members.Where(x => x.Id != snapshot.MyId).Take(5).ToList() ?? new();
+        var members = previewRoom?.Members.Where(x => x.Id != snapshot.Me.Id).Take(5).ToList() ?? new();
         if (members.Count == 0)
             members.Add(new Member { Name = "타 캐릭터", Id = "preview-peer" });
         var preview = new CharacterPreviewEditor(members[0], false, PeerBaseHeight(members.Count), 0,
             scale, offsetX, offset, () => new CharacterExposure(
-                display.PeerExposure?.Left ?? 0, display.PeerExposure?.Top ?? 0,
-                display.PeerExposure?.Right ?? 0, display.PeerExposure?.Bottom ?? 0));
+                display.PeerExposure?.Top ?? 0, display.PeerExposure?.Bottom ?? 0,
+                display.PeerExposure?.Left ?? 0, display.PeerExposure?.Right ?? 0));
         void ShowValues() => values.Text =
             $"배율 {scale.Value:0.##}배 · 세로 {offset.Value:0}% · 가로 {offsetX.Value:0}% · 위 {top.Value:0} · 아래 {bottom.Value:0} · 왼쪽 {left.Value:0} · 오른쪽 {right.Value:0}";
         foreach (var control in new[] { scale, offsetX, offset, top, bottom, left, right })
@@ -87,10 +87,10 @@ public partial class Lounge : Window
         }));
         buttons.Children.Add(Button("저장", (_, _) =>
         {
-            display.PeerCharacterScale = scale.Value;
-            display.PeerCharacterOffsetY = offset.Value;
-            display.PeerCharacterOffsetX = offsetX.Value;
-            display.PeerExposure = new CharacterExposure(left.Value, top.Value, right.Value, bottom.Value).Clamped();
+            display.RoomScale = scale.Value;
+            display.PeerOffsetY = offset.Value;
+            display.PeerOffsetX = offsetX.Value;
+            display.PeerExposure = new CharacterExposure(top.Value, bottom.Value, left.Value, right.Value).Clamped();
             // When every slider is at its default the stored exposure is reset to null, so "no
             // exposure set" stays distinct from an explicit all-zero one. Scale and offsets are
             // still written above.

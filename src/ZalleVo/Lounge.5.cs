@@ -323,7 +323,7 @@ public partial class Lounge : Window
             await owner.Refresh(); owner.lastRoomList="";
             // The room is opened only if it appears in the refreshed list after joining. Otherwise
             // the view falls back to home.
-            if (owner.rooms.Any(matchRoom ??= IsSameRoom)) owner.Select(room.Id); else owner.RenderHome();
+            if (owner.snapshot.Rooms.Any(matchRoom ??= IsSameRoom)) owner.Select(room.Id); else owner.RenderHome();
         }
 
         internal bool IsSameRoom(Room r)

@@ -38,7 +38,7 @@ public partial class Lounge : Window
                 if (abd.demo) { room.IsPublic = check.IsChecked == true; abd.lastRender = ""; abd.Render(); options.Close(); return; }
                 try
                 {
-                    await abd.Post($"/api/rooms/{room.Id}/visibility", new am<bool>(check.IsChecked == true));
+                    await abd.Post($"/api/rooms/{room.Id}/visibility", new { isPublic = check.IsChecked == true });
                     await abd.Refresh();
                     // The dialog closes only after both the post and the refresh succeed. On
                     // failure it stays open so the user can retry.
@@ -55,14 +55,14 @@ public partial class Lounge : Window
             // name. The trimmed name is what gets saved or sent.
             if (string.IsNullOrWhiteSpace(name) || name.Trim().Length > 30) { MessageBox.Show("대화명은 1~30자입니다."); return; }
             if (abd.demo) { abd.snapshot.Me.Name = name.Trim(); abd.lastRender = ""; abd.Render(); return; }
-            await abd.Action(() => abd.Post("/api/profile", new b<string>(name.Trim())));
+            await abd.Action(() => abd.Post("/api/profile", new { name = name.Trim() }));
         }
         internal async void RequestFriend(object c, RoutedEventArgs e)
         {
             var id = abd.Ask("친구 요청", "상대방의 유저 닉네임", "");
             // Null means the prompt was cancelled. An empty string is still sent to the server.
             if (id == null) return;
-            await abd.Action(() => abd.Post("/api/friends/request", new aa<string>(id)));
+            await abd.Action(() => abd.Post("/api/friends/request", new { user = id }));
         }
         internal async void NewGroup(object c, RoutedEventArgs e) { w.Close(); await abd.CreateGroup(); }
         internal async void LeaveRoom(object c, RoutedEventArgs e)
@@ -71,7 +71,7 @@ public partial class Lounge : Window
             // a public room can be rejoined from the list, while a private one needs a new invite.
             if (abd.selected == null || MessageBox.Show(abd.Current?.IsPublic == true ? "공개방에서 퇴장합니다. 목록에서 다시 참여할 수 있습니다." : "퇴장하면 다시 초대받아야 합니다.",
                 "채팅방 퇴장", MessageBoxButton.YesNo) != MessageBoxResult.Yes) return;
-            await abd.Action(() => abd.Post($"/api/rooms/{abd.selected}/leave", new h()));
+            await abd.Action(() => abd.Post($"/api/rooms/{abd.selected}/leave", new { }));
         }
         internal void UpdateAlwaysOnTop()
         {
@@ -89,7 +89,7 @@ public partial class Lounge : Window
         {
             // The server is told only outside demo mode. The local session is cleared after this
             // call either way.
-            if (!abd.demo) await abd.Action(() => abd.Post("/api/logout", new h()));
+            if (!abd.demo) await abd.Action(() => abd.Post("/api/logout", new { }));
             abd.timer.Stop();
             abd.token = null; abd.http.DefaultRequestHeaders.Authorization = null;
             // Switching to demo mode before Login means a login that ends without a session leaves
@@ -111,7 +111,7 @@ public partial class Lounge : Window
 
         internal async void Accept(object c, RoutedEventArgs e)
         {
-            await owner.abd.Action(() => owner.abd.Post("/api/friends/accept", new aa<string>(request.Id)));
+            await owner.abd.Action(() => owner.abd.Post("/api/friends/accept", new { user = request.Id }));
         }
     }
 
@@ -123,13 +123,13 @@ public partial class Lounge : Window
         internal async void StartChat(object c, RoutedEventArgs e)
         {
             // The final true marks the new room as a direct chat with this one friend.
-            await owner.abd.Action(() => owner.abd.Post("/api/rooms", new n<string, string[], bool>(friend.Name, new[] { friend.Id }, true)));
+            await owner.abd.Action(() => owner.abd.Post("/api/rooms", new { title = friend.Name, members = new[] { friend.Id }, direct = true }));
         }
         internal async void Invite(object c, RoutedEventArgs e)
         {
             // Inviting needs an open room; without one the click does nothing.
             if (owner.abd.selected == null) return;
-            await owner.abd.Action(() => owner.abd.Post($"/api/rooms/{owner.abd.selected}/invite", new aa<string>(friend.Id)));
+            await owner.abd.Action(() => owner.abd.Post($"/api/rooms/{owner.abd.selected}/invite", new { user = friend.Id }));
         }
     }
 

@@ -11,6 +11,8 @@ public class Member {
     public string Name { get; set; } = "";
     public string CharacterId { get; set; } = "";
     public string CharacterName { get; set; } = "";
+    public string Bio { get; set; } = "";
+    public string Emotion { get; set; } = "auto";
     public string? Avatar { get; set; }
     /// <summary>
     /// Part of the avatar cache key; a change forces a refetch.

@@ -12,4 +12,6 @@ public class Room {
     public bool IsPublic { get; set; }
     public DateTimeOffset At { get; set; }
     public int Unread { get; set; }
+    public bool AllowSharedCharacters { get; set; }
+    public bool MyCharacterOptOut { get; set; }
 }

@@ -6,6 +6,7 @@ namespace ZalleVo;
 /// </summary>
 public class Snapshot {
     public List<CharacterProfile> Characters { get; set; } = new();
+    public List<CharacterProfile> SharedCharacters { get; set; } = new();
     public List<ToneJob> ToneJobs { get; set; } = new();
     public Member Me { get; set; } = new();
     public List<Room> Rooms { get; set; } = new();
