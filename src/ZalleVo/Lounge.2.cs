@@ -90,7 +90,7 @@ public partial class Lounge : Window
     var member=recent.Members.FirstOrDefault(m=>m.Id==last?.UserId)??recent.Members.FirstOrDefault()??snapshot.Me;
     card.Children.Add(Avatar.Make(member,last?.Emotion??"neutral",72*display.RoomScale,true));
    // Clearing every cache key forces the log, actors, self actor and cards to rebuild for the
-   // newly selected recent.
+   // newly selected room.
    card.MouseLeftButtonUp+=(_,_)=>{selected=recent.Id;following=true;lastRender=lastLog=lastActors=lastSummaries=lastSelfActor="";Render();};
     summaries.Children.Add(card);}}
   if(demo)status.Text="시연 모드 · 실제 메시지는 전송되지 않습니다";
