@@ -231,7 +231,7 @@ namespace ZalleVo
             p.Children.Add(Button("친구 요청", menu.RequestFriend));
             foreach (Member request in snapshot.Requests) p.Children.Add(Button(request.Name + " · 친구 요청 수락", new RequestEntry { request = request, owner = menu }.Accept));
             p.Children.Add(Button("현재 방 공개 / 비공개 설정", menu.OpenRoomOptions));
-            p.Children.Add(Button("단체방 만들기", (_, _) => CreateRoom()));
+            p.Children.Add(Button("단체방 만들기", menu.NewGroup));
             foreach (Member item in snapshot.Friends)
             {
                 StackPanel row = new() { Orientation = Orientation.Horizontal };
