@@ -77,23 +77,14 @@ public static class FSHelper
     }
 
     /// <summary>
-    /// Opens the file with the default application. A missing file, or a machine with no
-    /// application for it, gives false and never an exception.
+    /// Opens the file with the default application; a missing file gives false.
     /// </summary>
     public static bool ShellExecuteFile(string path)
     {
         if (string.IsNullOrEmpty(path) || !File.Exists(path)) { return false; }
 
-        try
-        {
-            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
-            return true;
-        }
-        catch (Exception e)
-        {
-            Serilog.Log.Warning($"ShellExecuteFile: {path} is not opened: {e.Message}");
-            return false;
-        }
+        Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+        return true;
     }
 
     /// <summary>

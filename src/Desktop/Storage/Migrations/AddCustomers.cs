@@ -19,11 +19,8 @@ namespace Desktop.Storage.Migrations
                 type: "TEXT",
                 nullable: true);
 
-            migrationBuilder.AddColumn<Guid>(
-                name: "ParticipantRegionId",
-                table: "UserSessions",
-                type: "TEXT",
-                nullable: true);
+            // SQLite adds a foreign key to an existing table only with the column itself.
+            migrationBuilder.Sql("ALTER TABLE \"UserSessions\" ADD COLUMN \"ParticipantRegionId\" TEXT NULL CONSTRAINT \"FK_UserSessions_SubjectRFDictionary_ParticipantRegionId\" REFERENCES \"SubjectRFDictionary\" (\"Id\") ON DELETE SET NULL;");
 
             migrationBuilder.CreateTable(
                 name: "CustomerTypeDictionary",
@@ -78,6 +75,7 @@ namespace Desktop.Storage.Migrations
             migrationBuilder.InsertData(
                 table: "CustomerTypeDictionary",
                 columns: new[] { "Id", "Code", "Created", "Modified", "Name" },
+                columnTypes: new[] { "TEXT", "INTEGER", "TEXT", "TEXT", "TEXT" },
                 values: new object[,]
                 {
                     { new Guid("3359f01d-591f-4d5b-88ff-6391b5dfd557"), 0, new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified), "Участник избирательного, референдумного процесса" },
@@ -105,14 +103,6 @@ namespace Desktop.Storage.Migrations
                 name: "IX_Customers_TypeId",
                 table: "Customers",
                 column: "TypeId");
-
-            migrationBuilder.AddForeignKey(
-                name: "FK_UserSessions_SubjectRFDictionary_ParticipantRegionId",
-                table: "UserSessions",
-                column: "ParticipantRegionId",
-                principalTable: "SubjectRFDictionary",
-                principalColumn: "Id",
-                onDelete: ReferentialAction.SetNull);
         }
 
         /// <inheritdoc />
