@@ -17,10 +17,7 @@ public static class InstantOpenAero
 
     public static void Suppress(Window window)
     {
-        var handle = new WindowInteropHelper(window).Handle;
-        if (handle == IntPtr.Zero) return;
         var disabled = 1;
-        try { DwmSetWindowAttribute(handle, TransitionsForceDisabled, ref disabled, sizeof(int)); }
-        catch (DllNotFoundException) { }
+        DwmSetWindowAttribute(new WindowInteropHelper(window).Handle, TransitionsForceDisabled, ref disabled, sizeof(int));
     }
 }

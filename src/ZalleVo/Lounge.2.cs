@@ -57,9 +57,9 @@ public partial class Lounge : Window
    if(room is not null){
    var candidates=PeerActivity.Select(room,snapshot.Me.Id,Clock);
    var baseHeight=PeerBaseHeight(candidates.Count)*display.RoomScale;
-   var facts=candidates.Select(c=>new PeerActorEntry(c.Member.Id,JsonSerializer.Serialize(new{c.Member.Name,c.Member.CharacterId,c.Member.CharacterName,c.Member.AvatarRevision,c.Member.Typing,Last=c.Last?.Id,baseHeight,Mode=PeerMode(c)}),c.At,()=>Actor(c.Member,c.Last,baseHeight,false))).ToArray();
+   var facts=candidates.Select(c=>new PeerActorEntry(c.Member.Id,JsonSerializer.Serialize(new{c.Member.Name,c.Member.CharacterId,c.Member.CharacterName,c.Member.AvatarRevision,HasAvatar=c.Member.Avatar is not null,Variants=c.Member.AvatarVariants.Keys.OrderBy(k=>k).ToArray(),c.Member.Typing,Last=c.Last?.Id,baseHeight,Mode=PeerMode(c),display.PeerOffsetY,display.PeerOffsetX,display.PeerExposure}),c.At,()=>Actor(c.Member,c.Last,baseHeight,false))).ToArray();
    actors.Sync(room.Id,facts);
-   var last=room.Messages.LastOrDefault(x=>!x.System);
+   var last=room.Messages.LastOrDefault(x=>!x.System&&x.UserId==snapshot.Me.Id&&(x.CharacterId.Length==0||x.CharacterId==RoomMe.CharacterId));
    var selfKey=selected+JsonSerializer.Serialize(new{RoomMe.Name,RoomMe.UserName,RoomMe.CharacterId,RoomMe.CharacterName,RoomMe.AvatarRevision,RoomMe.Typing,RoomMe.LocalEmotion,HasAvatar=RoomMe.Avatar is not null,Variants=RoomMe.AvatarVariants.Keys.OrderBy(k=>k).ToArray(),Size=CharacterSize(RoomMe),MessageId=last?.Id,Text=last?.Text,Emotion=last?.Emotion,Balloon=BubbleMessages.Active(last,Clock),
      Speaking=BubbleMessages.Speaking(last,Clock)});
    if(selfKey!=lastSelfActor){lastSelfActor=selfKey;selfActor.Children.Clear();selfActor.Children.Add(Actor(RoomMe,last,CharacterSize(RoomMe).SelfHeight,true));}

@@ -64,7 +64,7 @@ namespace ZalleVo
                         {
                             // A null image resets this state on the server. After that, the room
                             // data is refreshed before the local copy is dropped.
-                            await Post($"/api/characters/{RoomMe.CharacterId}/asset", new { kind = pair.key, image = (string?)null });
+                            await Post(RoomMe.CharacterId.Length > 0 ? $"/api/characters/{RoomMe.CharacterId}/asset" : "/api/avatar-variant", new { kind = pair.key, image = (string?)null });
                             await Refresh();
                         }
                         RoomMe.AvatarVariants.Remove(pair.key);

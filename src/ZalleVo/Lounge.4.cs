@@ -71,13 +71,11 @@ public partial class Lounge : Window
         if (members.Count == 0)
             members.Add(new Member { Name = "타 캐릭터", Id = "preview-peer" });
         var preview = new CharacterPreviewEditor(members[0], false, PeerBaseHeight(members.Count), 0,
-            scale, offsetX, offset, () => new CharacterExposure(
-                display.PeerExposure?.Top ?? 0, display.PeerExposure?.Bottom ?? 0,
-                display.PeerExposure?.Left ?? 0, display.PeerExposure?.Right ?? 0));
+            scale, offsetX, offset, () => new CharacterExposure(top.Value, bottom.Value, left.Value, right.Value));
         void ShowValues() => values.Text =
             $"배율 {scale.Value:0.##}배 · 세로 {offset.Value:0}% · 가로 {offsetX.Value:0}% · 위 {top.Value:0} · 아래 {bottom.Value:0} · 왼쪽 {left.Value:0} · 오른쪽 {right.Value:0}";
         foreach (var control in new[] { scale, offsetX, offset, top, bottom, left, right })
-            control.ValueChanged += (_, _) => ShowValues();
+            control.ValueChanged += (_, _) => { ShowValues(); preview.Refresh(); };
         ShowValues();
         window.Loaded += (_, _) => preview.Start();
         buttons.Children.Add(Button("기본값", (_, _) =>
@@ -371,7 +369,7 @@ public partial class Lounge : Window
         logWindow.Closing += (_, e) => { if (!logClosing) e.Cancel = true; };
         LocationChanged += (_, _) =>
         {
-            if (logWindow == null) return;
+            if (logWindow == null || !logPositioned) return;
             // The log window follows the main window by the owner's movement since the last event.
             // logOwnerLeft and logOwnerTop must be updated right after, or the same delta would be
             // applied again.
