@@ -75,7 +75,10 @@ public partial class Lounge : Window
         void ShowValues() => values.Text =
             $"배율 {scale.Value:0.##}배 · 세로 {offset.Value:0}% · 가로 {offsetX.Value:0}% · 위 {top.Value:0} · 아래 {bottom.Value:0} · 왼쪽 {left.Value:0} · 오른쪽 {right.Value:0}";
         foreach (var control in new[] { scale, offsetX, offset, top, bottom, left, right })
-            control.ValueChanged += (_, _) => { ShowValues(); preview.Refresh(); };
+            control.ValueChanged += (_, _) => ShowValues();
+        // The preview follows scale and offsets itself; the edges redraw it here.
+        foreach (var edge in new[] { top, bottom, left, right })
+            edge.ValueChanged += (_, _) => preview.Refresh();
         ShowValues();
         window.Loaded += (_, _) => preview.Start();
         buttons.Children.Add(Button("기본값", (_, _) =>
