@@ -113,6 +113,7 @@ public class TransferTests
         var material = Assert.Single(notice.Element("materials_list").Elements("material"));
         Assert.Equal("5", material.Element("material_number").Value);
         Assert.Equal("Листовка", material.Element("description").Value);
+        Assert.Equal(1, JsonDocument.Parse(Read(zip, "Data/session.json")).RootElement.GetProperty("Materials").GetArrayLength());
     }
 
     [Fact]

@@ -150,12 +150,14 @@ public class UserSessionTests
         var id = session.GetProperty("id").GetString();
         var second = AppFixture.Material(session, 2).GetProperty("id").GetString();
 
-        var added = (await _app.Post("UserSession/SaveMaterial", new { userSessionId = id, orderNumber = 3, description = "Календарь" })).GetString();
+        var added = (await _app.Post("UserSession/SaveMaterial", new { userSessionId = id, orderNumber = 3, description = "Календарь", customers = new[] { new { name = "Сидоров", orderNumber = 1 } } })).GetString();
+        Assert.Equal(added, (await _app.Post("UserSession/SaveMaterial", new { id = added, userSessionId = id, orderNumber = 3, description = "Календарь", customers = new object[0] })).GetString());
         Assert.Equal(second, (await _app.Post("UserSession/SaveMaterial", new { id = second, userSessionId = id, orderNumber = 2, description = "Плакат 2" })).GetString());
         Assert.Equal(second, (await _app.Post("UserSession/SaveDeclinedMaterialInfo", new { materialId = second, declinedDataAndAppsInfo = "нет данных", declinedLegalRequirementsInfo = "нет подписи" })).GetString());
 
         var saved = await _app.Get("UserSession/GetUserSession?id=" + id);
         Assert.Equal(added, AppFixture.Material(saved, 3).GetProperty("id").GetString());
+        Assert.Equal(0, AppFixture.Material(saved, 3).GetProperty("customers").GetArrayLength());
         Assert.Equal("Плакат 2", AppFixture.Material(saved, 2).GetProperty("description").GetString());
         Assert.Equal("нет подписи", AppFixture.Material(saved, 2).GetProperty("declinedLegalRequirementsInfo").GetString());
 
@@ -171,9 +173,11 @@ public class UserSessionTests
         var name = "Производитель" + Guid.NewGuid().ToString("N");
         await _app.Post("UserSession/SaveMaterial", new { userSessionId = id, orderNumber = 3, producerName = " " + name, producerLastName = "Старый", producerInn = "1" });
         var newest = (await _app.Post("UserSession/SaveMaterial", new { userSessionId = id, orderNumber = 4, producerName = name + " ", producerLastName = "Новый", producerInn = "2", producerRegionId = session.GetProperty("participantRegionId").GetString() })).GetString();
+        await _app.Post("UserSession/SaveMaterial", new { userSessionId = id, orderNumber = 5, producerName = name, producerLastName = "Старый", producerInn = "3" });
 
-        var byName = (await _app.Get("Dictionaries/FetchAllProducerInfo")).EnumerateArray().Where(p => p.GetProperty("producerName").GetString() == name).ToList();
-        Assert.Equal("Новый", Assert.Single(byName).GetProperty("producerLastName").GetString());
+        var byName = (await _app.Get("Dictionaries/FetchAllProducerInfo")).EnumerateArray().Where(p => p.GetProperty("producerName").GetString() == name)
+            .OrderBy(p => p.GetProperty("producerInn").GetString()).ToList();
+        Assert.Equal(new[] { "2", "3" }, byName.Select(p => p.GetProperty("producerInn").GetString()));
         Assert.Equal("77", byName[0].GetProperty("producerRegion").GetString());
 
         var byLastName = (await _app.Get("Dictionaries/FetchAllProducerLastNamsesInfo?materialToExclude=" + newest)).EnumerateArray().Select(p => p.GetProperty("producerLastName").GetString()).ToList();

@@ -36,14 +36,14 @@ namespace Desktop.Controllers
         [HttpGet]
         public async Task<IEnumerable<ProducerInfoDTO>> FetchAllProducerInfo(Guid? materialToExclude)
         {
-            // Grouping key is the first name only, upper-cased and trimmed, so " ivan" and "Ivan "
-            // fall into one group even when last names differ; the newest Created row wins each
-            // group.
+            // Grouping key is the full name, each part upper-cased and trimmed, so " ivan" and
+            // "Ivan " with the same last and middle names fall into one group; the newest Created
+            // row wins each group.
             var materials = await _context.Materials
             .Where(m => !string.IsNullOrEmpty(m.ProducerName)
             && !string.IsNullOrEmpty(m.ProducerLastName)
             && (m.Id != materialToExclude || materialToExclude == null))
-            .GroupBy(el => (el.ProducerName.ToUpper().Trim()))
+            .GroupBy(el => new { Name = el.ProducerName.ToUpper().Trim(), LastName = el.ProducerLastName.ToUpper().Trim(), MiddleName = (el.ProducerMiddleName ?? String.Empty).ToUpper().Trim() })
             .Select(g => g.OrderByDescending(r => r.Created).First())
             .ToListAsync();
 

@@ -594,7 +594,7 @@ namespace Desktop.Controllers
         private void SetCustomersProperties(Material material, IEnumerable<CustomerDTO> customerInfos)
         {
             #region Выгружаем прошлых заказчиков
-            if (customerInfos != null && customerInfos.Any())
+            if (customerInfos != null)
             {
                 // Удаляем заказчиков, которые не совпали
 

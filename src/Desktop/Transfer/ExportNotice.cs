@@ -183,7 +183,7 @@ namespace Desktop.Transfer
 
                 // The serialized session holds exactly the exported materials, with renumbered
                 // order and archive-relative image paths.
-                userSession.Materials = materials.ToHashSet();
+                userSession.Materials = toExport.ToHashSet();
                 userSession.SpoVersion = _configuration["Version"];
 
                 // Почему её сериализуем, а остальную базу нет? Потому что есть вложенные объекты

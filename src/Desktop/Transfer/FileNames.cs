@@ -12,7 +12,7 @@ namespace Desktop.Transfer
         public FileNames(string target, string root, string currentDate)
         {
             Target = FSHelper.GetValidPath(target);
-            Root = FSHelper.GetValidPath(root);
+            Root = FSHelper.GetValidFileName(root);
 
             _currentDate = currentDate;
         }
@@ -21,8 +21,8 @@ namespace Desktop.Transfer
         public string Root { get; }
 
         /// <summary>
-        /// Both parts pass through GetValidPath first, so the combined folder is built from
-        /// sanitised segments.
+        /// The target passes through GetValidPath and the root through GetValidFileName first, so
+        /// the combined folder is built from sanitised segments and the root stays one folder.
         /// </summary>
         private string Base => Path.Combine(Target, Root);
         public string RootFull => Base;

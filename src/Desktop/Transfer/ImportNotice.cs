@@ -112,7 +112,8 @@ namespace Desktop.Transfer
             if (sessionDataEntry == null)
                 throw new InvalidDataException("Invalid achive structure. Session data file is missing");
 
-            return JsonConvert.DeserializeObject<T>(new StreamReader(sessionDataEntry.Open()).ReadToEnd());
+            using var reader = new StreamReader(sessionDataEntry.Open());
+            return JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
         }
 
         private static void ExtractFilesForMaterial(IEnumerable<DigitalImage> images,
