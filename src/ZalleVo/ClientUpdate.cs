@@ -134,7 +134,7 @@ public static class ClientUpdate
             // Any other instance running from the install folder keeps the files locked, so the
             // update stops; processes whose module path cannot be read are skipped.
             foreach (var process in Process.GetProcessesByName("Desktop").Concat(Process.GetProcessesByName("이세계톡")))
-                using (process) try { if (process.Id != Environment.ProcessId && Path.GetDirectoryName(Path.GetFullPath(process.MainModule!.FileName))!.Equals(Path.GetFullPath(plan.InstallDirectory), StringComparison.OrdinalIgnoreCase)) throw new IOException("같은 폴더의 다른 이세계톡 창을 닫고 다시 업데이트하세요."); } catch (System.ComponentModel.Win32Exception) { }
+                using (process) try { if (process.Id != Environment.ProcessId && Path.GetDirectoryName(Path.GetFullPath(process.MainModule!.FileName))!.Equals(Path.TrimEndingDirectorySeparator(Path.GetFullPath(plan.InstallDirectory)), StringComparison.OrdinalIgnoreCase)) throw new IOException("같은 폴더의 다른 이세계톡 창을 닫고 다시 업데이트하세요."); } catch (System.ComponentModel.Win32Exception) { }
             // This flag is set only after InstallFiles returns, so a failure before then skips the
             // second rollback, because InstallFiles already restored its own copies.
             InstallFiles(plan); installed = true;

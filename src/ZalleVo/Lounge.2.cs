@@ -20,6 +20,10 @@ public partial class Lounge : Window
   if(Current is null)selected=snapshot.Rooms.OrderByDescending(r=>r.At).FirstOrDefault()?.Id; var room=Current;
   snapshot.Me.Typing=RoomMe.Typing=InputTyping;RoomMe.LocalEmotion=SelectedEmotion();
   title.Text=room is null?"친구를 추가하고 방을 만들어 주세요":$"{room.Title} · 총 {room.Members.Count}명";
+  var typing=room?.Members.Count(m=>!ReferenceEquals(m,snapshot.Me)&&m.Typing)??0;
+  // Self is excluded from the count. The text is appended to the title set above, on every
+  // Render, and only when at least one other member is typing.
+  if(typing>0)title.Text+=$" · 외 {typing}명 입력 중 ···";
   var bubbles=BubbleMessages.Visible(room,snapshot.Me.Id,Clock);
   var bubbleKey=string.Join("|",bubbles.OrderBy(id=>id));
 
@@ -63,13 +67,9 @@ public partial class Lounge : Window
    var selfKey=selected+JsonSerializer.Serialize(new{RoomMe.Name,RoomMe.UserName,RoomMe.CharacterId,RoomMe.CharacterName,RoomMe.AvatarRevision,RoomMe.Typing,RoomMe.LocalEmotion,HasAvatar=RoomMe.Avatar is not null,Variants=RoomMe.AvatarVariants.Keys.OrderBy(k=>k).ToArray(),Size=CharacterSize(RoomMe),MessageId=last?.Id,Text=last?.Text,Emotion=last?.Emotion,Balloon=BubbleMessages.Active(last,Clock),
      Speaking=BubbleMessages.Speaking(last,Clock)});
    if(selfKey!=lastSelfActor){lastSelfActor=selfKey;selfActor.Children.Clear();selfActor.Children.Add(Actor(RoomMe,last,CharacterSize(RoomMe).SelfHeight,true));}
-   var typing=room.Members.Count(m=>!ReferenceEquals(m,snapshot.Me)&&m.Typing);
-   // Self is excluded from the count. The text is appended to the title already set above, and
-   // only when at least one other member is typing.
-   if(typing>0)title.Text+=$" · 외 {typing}명 입력 중 ···";
   }else{actors.Sync("",Array.Empty<PeerActorEntry>());selfActor.Children.Clear();lastSelfActor="";}}
 
-  var summaryKey=selected+display.RoomScale+JsonSerializer.Serialize(display.PeerExposure)+display.PeerOffsetY+display.PeerOffsetX+JsonSerializer.Serialize(snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-48)).Select(x=>new{x.Id,x.Title,x.At,x.Unread,last=x.Messages.LastOrDefault(),Members=x.Members.Select(m=>new{m.Id,m.Name,m.CharacterId,m.AvatarRevision,HasAvatar=m.Avatar is not null})}));
+  var summaryKey=selected+display.RoomScale+JsonSerializer.Serialize(display.PeerExposure)+display.PeerOffsetY+display.PeerOffsetX+JsonSerializer.Serialize(snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-72)).Select(x=>new{x.Id,x.Title,x.At,x.Unread,last=x.Messages.LastOrDefault(),Members=x.Members.Select(m=>new{m.Id,m.Name,m.CharacterId,m.AvatarRevision,HasAvatar=m.Avatar is not null})}));
   if(summaryKey!=lastSummaries){lastSummaries=summaryKey;summaries.Children.Clear();
    // Up to five of the newest rooms from the last 72 hours are taken, then shown oldest first.
    foreach(var recent in snapshot.Rooms.Where(x=>x.At>Clock.AddHours(-72)).OrderByDescending(x=>x.At).Take(5).OrderBy(x=>x.At)){

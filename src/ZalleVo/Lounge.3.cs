@@ -98,8 +98,11 @@ namespace ZalleVo
             using HttpResponseMessage response = await upload.PostAsJsonAsync(server + path, body, lifetime.Token);
             if (!response.IsSuccessStatusCode)
             {
-                using JsonDocument error = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
-                throw new Exception(error.RootElement.TryGetProperty("error", out JsonElement e) ? e.GetString()! : "캐릭터 업로드 요청에 실패했습니다.");
+                // The upload-failure message is the fallback when the body is not JSON or has no
+                // "error" property.
+                string reason = "캐릭터 업로드 요청에 실패했습니다.";
+                try { using JsonDocument error = JsonDocument.Parse(await response.Content.ReadAsStringAsync()); if (error.RootElement.TryGetProperty("error", out JsonElement e)) reason = e.GetString() ?? reason; } catch (JsonException) { }
+                throw new Exception(reason);
             }
         }
 

@@ -310,10 +310,9 @@ public partial class Lounge : Window
             };
             // Edge strips are 10px wide and inset 16px from each end, so the 18px corner handles
             // are not covered by them.
-            if (x == 0) { border.Width = 10; border.Margin = new Thickness(0, 16, 0, 16); }
-            else border.Width = 18;
-            if (y == 0) { border.Height = 10; border.Margin = new Thickness(16, 0, 16, 0); }
-            else border.Height = 18;
+            if (x == 0) { border.Height = 10; border.Margin = new Thickness(16, 0, 16, 0); }
+            else if (y == 0) { border.Width = 10; border.Margin = new Thickness(0, 16, 0, 16); }
+            else border.Width = border.Height = 18;
             border.MouseLeftButtonDown += (_, e) =>
             {
                 // A double click is ignored so it does not start a second drag.
@@ -330,19 +329,20 @@ public partial class Lounge : Window
                     double left = logWindow.Left, top = logWindow.Top, width = logWindow.Width, height = logWindow.Height;
                     // Position is relative to the log window. The +9 is half the 18px handle,
                     // putting the edge under the middle of the grabbed handle.
-                    if (x < 0) left = logWindow.Left + point.X + 9;
+                    // The left and top edges move and resize together, so the opposite edge stays.
+                    if (x < 0) { left = logWindow.Left + point.X + 9; width = logWindow.Width - point.X - 9; }
                     else if (x > 0) width = point.X + 9;
-                    if (y < 0) top = logWindow.Top + point.Y + 9;
+                    if (y < 0) { top = logWindow.Top + point.Y + 9; height = logWindow.Height - point.Y - 9; }
                     else if (y > 0) height = point.Y + 9;
                     logWindow.MinWidth = 320;
-                    logWindow.MinHeight = LogHeight(600) + LogOverhead;
+                    logWindow.MinHeight = LogHeight(112) + LogOverhead;
                     // The clamps keep the window inside the work area with at least 320 wide and
-                    // LogHeight(600)+LogOverhead tall. Left and Top are set first because the
+                    // LogHeight(112)+LogOverhead tall. Left and Top are set first because the
                     // width and height limits depend on them.
                     logWindow.Left = Math.Clamp(left, working.Left, working.Right - 320);
-                    logWindow.Top = Math.Clamp(top, working.Top, working.Bottom - (LogHeight(600) + LogOverhead));
+                    logWindow.Top = Math.Clamp(top, working.Top, working.Bottom - (LogHeight(112) + LogOverhead));
                     logWindow.Width = Math.Clamp(width, 320, working.Right - logWindow.Left);
-                    logWindow.Height = Math.Clamp(height, LogHeight(600) + LogOverhead, working.Bottom - logWindow.Top);
+                    logWindow.Height = Math.Clamp(height, LogHeight(112) + LogOverhead, working.Bottom - logWindow.Top);
                 }
                 void Up(object upSender, MouseButtonEventArgs arg)
                 {
