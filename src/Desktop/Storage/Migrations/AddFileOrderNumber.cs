@@ -26,10 +26,7 @@ namespace Desktop.Storage.Migrations
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // The discard only drops the builder the call returns. The call registers the
-            // operation whether or not the result is kept, and the same applies to every "_ =" in
-            // this file.
-            _ = migrationBuilder.AddColumn<int>(
+            migrationBuilder.AddColumn<int>(
                 name: "OrderNumber",
                 table: "DigitalImages",
                 type: "INTEGER",
@@ -43,7 +40,7 @@ namespace Desktop.Storage.Migrations
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            _ = migrationBuilder.DropColumn(
+            migrationBuilder.DropColumn(
                 name: "OrderNumber",
                 table: "DigitalImages");
         }
@@ -56,81 +53,81 @@ namespace Desktop.Storage.Migrations
         /// </summary>
         protected override void BuildTargetModel(ModelBuilder modelBuilder)
         {
-            _ = modelBuilder
+            modelBuilder
                 .HasAnnotation("ProductVersion", "7.0.0");
 
             // The table holding the files attached to a material. Name and Path are required, so a
             // row without either is rejected. Created and Modified are stored as TEXT because
             // SQLite has no date type, and IsBigFile and Type are stored as INTEGER.
-            _ = modelBuilder.Entity("Desktop.Model.Abstract.DigitalImage", b =>
+            modelBuilder.Entity("Desktop.Model.Abstract.DigitalImage", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<bool>("IsBigFile")
+                    b.Property<bool>("IsBigFile")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<Guid>("MaterialId")
+                    b.Property<Guid>("MaterialId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
                     // The column this migration adds. It matches the AddColumn call in Up: an
                     // INTEGER with no nullable flag. Rows that existed before the migration hold
                     // 0.
-                    _ = b.Property<int>("OrderNumber")
+                    b.Property<int>("OrderNumber")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<string>("Path")
+                    b.Property<string>("Path")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int>("Type")
+                    b.Property<int>("Type")
                         .HasColumnType("INTEGER");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
                     // Indexes the foreign key, so loading the files of one material does not scan
                     // the whole table.
-                    _ = b.HasIndex("MaterialId");
+                    b.HasIndex("MaterialId");
 
-                    _ = b.ToTable("DigitalImages");
+                    b.ToTable("DigitalImages");
                 });
 
             // Join table that says which material subtypes are offered under which material type.
             // The composite key on the two ids forbids a repeated pair but lets one subtype appear
             // under several types.
-            _ = modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeMaterialSubtype", b =>
+            modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeMaterialSubtype", b =>
                 {
-                    _ = b.Property<Guid>("MaterialSubtypeId")
+                    b.Property<Guid>("MaterialSubtypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("MaterialTypeId")
+                    b.Property<Guid>("MaterialTypeId")
                         .HasColumnType("TEXT");
 
                     // The key is ordered subtype first, so the extra index on MaterialTypeId is
                     // what serves lookups by type.
-                    _ = b.HasKey("MaterialSubtypeId", "MaterialTypeId");
+                    b.HasKey("MaterialSubtypeId", "MaterialTypeId");
 
-                    _ = b.HasIndex("MaterialTypeId");
+                    b.HasIndex("MaterialTypeId");
 
-                    _ = b.ToTable("MaterialTypeMaterialSubtype");
+                    b.ToTable("MaterialTypeMaterialSubtype");
 
                     // Seed links between types and subtypes. Subtype 3e7d20b1 is linked to all
                     // four types, which the composite key allows because each pair is different.
                     // Adding a pair that is already listed would break the key and make the
                     // seeding fail. The ids must match the seeded ids of MaterialTypeDictionary
                     // and MaterialSubtypeDictionary, because both foreign keys here are required.
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             MaterialSubtypeId = new Guid("486db918-71af-4a0b-b704-8116acc13037"),
@@ -271,24 +268,24 @@ namespace Desktop.Storage.Migrations
             // Join table that says which producer types are allowed for each material type. Per
             // the seed, the first type takes producer codes 1, 2 and 3. The other three types each
             // take codes 3, 4 and 5.
-            _ = modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeProducerType", b =>
+            modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeProducerType", b =>
                 {
-                    _ = b.Property<Guid>("MaterialTypeId")
+                    b.Property<Guid>("MaterialTypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("ProducerTypeId")
+                    b.Property<Guid>("ProducerTypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("MaterialTypeId", "ProducerTypeId");
+                    b.HasKey("MaterialTypeId", "ProducerTypeId");
 
-                    _ = b.HasIndex("ProducerTypeId");
+                    b.HasIndex("ProducerTypeId");
 
-                    _ = b.ToTable("MaterialTypeProducerType");
+                    b.ToTable("MaterialTypeProducerType");
 
                     // Each pair appears once, as the composite key on MaterialTypeId and
                     // ProducerTypeId requires. The ids must match the seeded type and producer
                     // type rows.
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             MaterialTypeId = new Guid("f3ec8386-8908-4188-bbbc-ae108208ddc2"),
@@ -353,109 +350,109 @@ namespace Desktop.Storage.Migrations
 
             // Campaigns are stored per user session and are not seeded. Name and Vrn are required,
             // while ShortName may be null.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.Campaign", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.Campaign", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Date")
+                    b.Property<DateTime>("Date")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ShortName")
+                    b.Property<string>("ShortName")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("UserSessionId")
+                    b.Property<Guid>("UserSessionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Vrn")
+                    b.Property<string>("Vrn")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.HasIndex("UserSessionId");
+                    b.HasIndex("UserSessionId");
 
                     // The table is named CampaignDictionary, not after the class. Raw SQL has to
                     // use this table name.
-                    _ = b.ToTable("CampaignDictionary");
+                    b.ToTable("CampaignDictionary");
                 });
 
             // Commissions are also stored per user session and are not seeded. Name and Vrn are
             // required, while NameVP may be null.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.Commission", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.Commission", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("NameVP")
+                    b.Property<string>("NameVP")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("UserSessionId")
+                    b.Property<Guid>("UserSessionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Vrn")
+                    b.Property<string>("Vrn")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.HasIndex("UserSessionId");
+                    b.HasIndex("UserSessionId");
 
-                    _ = b.ToTable("CommissionDictionary");
+                    b.ToTable("CommissionDictionary");
                 });
 
             // Seeded list of material forms, with codes 0 to 3. The seed Guids are fixed. Changing
             // one makes the next migration delete and reinsert the row, and any
             // Material.MaterialShapeId pointing at the old id would lose its target.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialShape", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialShape", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int>("Code")
+                    b.Property<int>("Code")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.ToTable("MaterialShapeDictionary");
+                    b.ToTable("MaterialShapeDictionary");
 
                     // Created and Modified are set to the minimum DateTime on purpose. Seed values
                     // have to be constants, and a value computed at build time would differ
                     // between builds and make every new migration update these rows again.
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             Id = new Guid("16d2fa11-7eec-49dd-aad9-d129cc6b0a83"),
@@ -492,35 +489,35 @@ namespace Desktop.Storage.Migrations
 
             // Seeded list of material subtypes. Code is a stored number and is not derived from
             // the position in the list.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialSubtype", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialSubtype", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int>("Code")
+                    b.Property<int>("Code")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.ToTable("MaterialSubtypeDictionary");
+                    b.ToTable("MaterialSubtypeDictionary");
 
                     // Codes run 4 to 12, then 15 to 29, with 13 and 14 absent, so code values
                     // cannot be treated as contiguous or used as list indexes. Two subtypes share
                     // similar names, for example the billboard entries with codes 15 and 24. They
                     // stay separate rows with separate ids and are linked to different types in
                     // the join table.
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             Id = new Guid("486db918-71af-4a0b-b704-8116acc13037"),
@@ -717,30 +714,30 @@ namespace Desktop.Storage.Migrations
 
             // Seeded list of the four material types, with codes 1 to 4. Both join tables refer to
             // these ids, so the ids must not change.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialType", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.MaterialType", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int>("Code")
+                    b.Property<int>("Code")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.ToTable("MaterialTypeDictionary");
+                    b.ToTable("MaterialTypeDictionary");
 
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             Id = new Guid("f3ec8386-8908-4188-bbbc-ae108208ddc2"),
@@ -777,30 +774,30 @@ namespace Desktop.Storage.Migrations
 
             // Seeded list of the five producer types, with codes 1 to 5, referred to by the
             // MaterialTypeProducerType join table.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.ProducerType", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.ProducerType", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int>("Code")
+                    b.Property<int>("Code")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.ToTable("ProducerTypeDictionary");
+                    b.ToTable("ProducerTypeDictionary");
 
-                    _ = b.HasData(
+                    b.HasData(
                         new
                         {
                             Id = new Guid("206c869a-e159-4b6b-98df-06eec97b523d"),
@@ -846,247 +843,247 @@ namespace Desktop.Storage.Migrations
             // Regions are stored per user session and are not seeded. Code is TEXT, unlike the
             // INTEGER codes of the seeded lists, so it keeps any leading characters exactly as
             // given.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.SubjectRF", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.SubjectRF", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Code")
+                    b.Property<string>("Code")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Name")
+                    b.Property<string>("Name")
                         .IsRequired()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("UserSessionId")
+                    b.Property<Guid>("UserSessionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.HasIndex("UserSessionId");
+                    b.HasIndex("UserSessionId");
 
-                    _ = b.ToTable("SubjectRFDictionary");
+                    b.ToTable("SubjectRFDictionary");
                 });
 
             // One campaign material of a user session. Almost every column is nullable, so a
             // material can be saved while still incomplete. Only Id, Created, Modified,
             // OrderNumber and UserSessionId are always present.
-            _ = modelBuilder.Entity("Desktop.Model.Material", b =>
+            modelBuilder.Entity("Desktop.Model.Material", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
                     // The nullable bool columns hold three states. Null means the answer was never
                     // given, which is different from false.
-                    _ = b.Property<bool?>("Approved")
+                    b.Property<bool?>("Approved")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<string>("BillNumber")
+                    b.Property<string>("BillNumber")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime?>("DateContract")
+                    b.Property<DateTime?>("DateContract")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("DeclinedDataAndAppsInfo")
+                    b.Property<string>("DeclinedDataAndAppsInfo")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("DeclinedLegalRequirementsInfo")
+                    b.Property<string>("DeclinedLegalRequirementsInfo")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Description")
+                    b.Property<string>("Description")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<int?>("Edition")
+                    b.Property<int?>("Edition")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<bool?>("IsAgent")
+                    b.Property<bool?>("IsAgent")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<bool?>("IsValid")
+                    b.Property<bool?>("IsValid")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<bool?>("ManufacturedOnOwnEquipment")
+                    b.Property<bool?>("ManufacturedOnOwnEquipment")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<Guid?>("MaterialShapeId")
+                    b.Property<Guid?>("MaterialShapeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid?>("MaterialSubtypeId")
+                    b.Property<Guid?>("MaterialSubtypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid?>("MaterialTypeId")
+                    b.Property<Guid?>("MaterialTypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("NumberContract")
+                    b.Property<string>("NumberContract")
                         .HasColumnType("TEXT");
 
                     // This is the order of the material itself. It is separate from the new
                     // OrderNumber of its files.
-                    _ = b.Property<int>("OrderNumber")
+                    b.Property<int>("OrderNumber")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<bool?>("PaidFromFund")
+                    b.Property<bool?>("PaidFromFund")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime?>("PaymentDate")
+                    b.Property<DateTime?>("PaymentDate")
                         .HasColumnType("TEXT");
 
                     // The SQLite provider stores decimal as TEXT to keep the exact digits.
                     // Compared as text, "10" sorts before "9", so ordering or comparing prices
                     // needs the values converted first.
-                    _ = b.Property<decimal?>("Price")
+                    b.Property<decimal?>("Price")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ProducerAddress")
+                    b.Property<string>("ProducerAddress")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ProducerInn")
+                    b.Property<string>("ProducerInn")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ProducerLastName")
+                    b.Property<string>("ProducerLastName")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ProducerMiddleName")
+                    b.Property<string>("ProducerMiddleName")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("ProducerName")
+                    b.Property<string>("ProducerName")
                         .HasColumnType("TEXT");
 
                     // Points at a region row, and region rows belong to a user session. Nothing in
                     // the model requires that region to belong to the same session as the
                     // material.
-                    _ = b.Property<Guid?>("ProducerRegionId")
+                    b.Property<Guid?>("ProducerRegionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid?>("ProducerTypeId")
+                    b.Property<Guid?>("ProducerTypeId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime?>("ReleaseDate")
+                    b.Property<DateTime?>("ReleaseDate")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid>("UserSessionId")
+                    b.Property<Guid>("UserSessionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
-                    _ = b.HasIndex("MaterialShapeId");
+                    b.HasIndex("MaterialShapeId");
 
-                    _ = b.HasIndex("MaterialSubtypeId");
+                    b.HasIndex("MaterialSubtypeId");
 
-                    _ = b.HasIndex("MaterialTypeId");
+                    b.HasIndex("MaterialTypeId");
 
-                    _ = b.HasIndex("ProducerRegionId");
+                    b.HasIndex("ProducerRegionId");
 
-                    _ = b.HasIndex("ProducerTypeId");
+                    b.HasIndex("ProducerTypeId");
 
-                    _ = b.HasIndex("UserSessionId");
+                    b.HasIndex("UserSessionId");
 
-                    _ = b.ToTable("Materials");
+                    b.ToTable("Materials");
                 });
 
             // The root of the per-user data. Deleting a session cascades to its campaigns,
             // commissions, regions and materials, and through the materials to their files.
-            _ = modelBuilder.Entity("Desktop.Model.UserSession", b =>
+            modelBuilder.Entity("Desktop.Model.UserSession", b =>
                 {
-                    _ = b.Property<Guid>("Id")
+                    b.Property<Guid>("Id")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime?>("ArchiveDate")
+                    b.Property<DateTime?>("ArchiveDate")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid?>("CandidateCampaignId")
+                    b.Property<Guid?>("CandidateCampaignId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<Guid?>("CandidateCommissionId")
+                    b.Property<Guid?>("CandidateCommissionId")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<DateTime>("Created")
+                    b.Property<DateTime>("Created")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<bool?>("IsAgent")
+                    b.Property<bool?>("IsAgent")
                         .HasColumnType("INTEGER");
 
-                    _ = b.Property<DateTime>("Modified")
+                    b.Property<DateTime>("Modified")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Participant")
+                    b.Property<string>("Participant")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("Position")
+                    b.Property<string>("Position")
                         .HasColumnType("TEXT");
 
-                    _ = b.Property<string>("SubmitName")
+                    b.Property<string>("SubmitName")
                         .HasColumnType("TEXT");
 
-                    _ = b.HasKey("Id");
+                    b.HasKey("Id");
 
                     // Unique indexes make each campaign and each commission the candidate of at
                     // most one session. The columns are nullable, and SQLite lets several rows
                     // hold null under a unique index, so many sessions can have no candidate set.
-                    _ = b.HasIndex("CandidateCampaignId")
+                    b.HasIndex("CandidateCampaignId")
                         .IsUnique();
 
-                    _ = b.HasIndex("CandidateCommissionId")
+                    b.HasIndex("CandidateCommissionId")
                         .IsUnique();
 
-                    _ = b.ToTable("UserSessions");
+                    b.ToTable("UserSessions");
                 });
 
             // Files require a material and are deleted with it. The cascade removes only database
             // rows. The files at Path are not touched by the database.
-            _ = modelBuilder.Entity("Desktop.Model.Abstract.DigitalImage", b =>
+            modelBuilder.Entity("Desktop.Model.Abstract.DigitalImage", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.Material", "Material")
+                    b.HasOne("Desktop.Model.Material", "Material")
                         .WithMany("Images")
                         .HasForeignKey("MaterialId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.Navigation("Material");
+                    b.Navigation("Material");
                 });
 
             // Both sides of the join are required and cascade. Deleting a seeded type or subtype
             // also removes its links.
-            _ = modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeMaterialSubtype", b =>
+            modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeMaterialSubtype", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialSubtype", null)
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialSubtype", null)
                         .WithMany()
                         .HasForeignKey("MaterialSubtypeId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialType", null)
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialType", null)
                         .WithMany()
                         .HasForeignKey("MaterialTypeId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 
-            _ = modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeProducerType", b =>
+            modelBuilder.Entity("Desktop.Model.CrossEntities.MaterialTypeProducerType", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialType", null)
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialType", null)
                         .WithMany()
                         .HasForeignKey("MaterialTypeId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.ProducerType", null)
+                    b.HasOne("Desktop.Model.Dictionaries.ProducerType", null)
                         .WithMany()
                         .HasForeignKey("ProducerTypeId")
                         .OnDelete(DeleteBehavior.Cascade)
@@ -1096,115 +1093,115 @@ namespace Desktop.Storage.Migrations
             // A campaign is deleted with its session. A session also points at one campaign as its
             // candidate. That reference is set to null when the campaign goes, which lets the two
             // deletes happen in either order without a cycle of cascades.
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.Campaign", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.Campaign", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.UserSession", "UserSession")
+                    b.HasOne("Desktop.Model.UserSession", "UserSession")
                         .WithMany()
                         .HasForeignKey("UserSessionId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.Navigation("UserSession");
+                    b.Navigation("UserSession");
                 });
 
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.Commission", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.Commission", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.UserSession", "UserSession")
+                    b.HasOne("Desktop.Model.UserSession", "UserSession")
                         .WithMany()
                         .HasForeignKey("UserSessionId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.Navigation("UserSession");
+                    b.Navigation("UserSession");
                 });
 
-            _ = modelBuilder.Entity("Desktop.Model.Dictionaries.SubjectRF", b =>
+            modelBuilder.Entity("Desktop.Model.Dictionaries.SubjectRF", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.UserSession", "UserSession")
+                    b.HasOne("Desktop.Model.UserSession", "UserSession")
                         .WithMany()
                         .HasForeignKey("UserSessionId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.Navigation("UserSession");
+                    b.Navigation("UserSession");
                 });
 
             // The lookup references of a material are optional and give no OnDelete, so the
             // default for optional relationships applies. The database does not cascade these
             // deletes. Removing a dictionary row that materials still use either fails or needs
             // the references cleared first.
-            _ = modelBuilder.Entity("Desktop.Model.Material", b =>
+            modelBuilder.Entity("Desktop.Model.Material", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialShape", "MaterialShape")
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialShape", "MaterialShape")
                         .WithMany()
                         .HasForeignKey("MaterialShapeId");
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialSubtype", "MaterialSubtype")
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialSubtype", "MaterialSubtype")
                         .WithMany()
                         .HasForeignKey("MaterialSubtypeId");
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.MaterialType", "MaterialType")
+                    b.HasOne("Desktop.Model.Dictionaries.MaterialType", "MaterialType")
                         .WithMany()
                         .HasForeignKey("MaterialTypeId");
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.SubjectRF", "ProducerRegion")
+                    b.HasOne("Desktop.Model.Dictionaries.SubjectRF", "ProducerRegion")
                         .WithMany()
                         .HasForeignKey("ProducerRegionId");
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.ProducerType", "ProducerType")
+                    b.HasOne("Desktop.Model.Dictionaries.ProducerType", "ProducerType")
                         .WithMany()
                         .HasForeignKey("ProducerTypeId");
 
                     // The only required relationship of a material. Without a session a material
                     // cannot be stored, and deleting the session deletes the material.
-                    _ = b.HasOne("Desktop.Model.UserSession", "UserSession")
+                    b.HasOne("Desktop.Model.UserSession", "UserSession")
                         .WithMany("Materials")
                         .HasForeignKey("UserSessionId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
-                    _ = b.Navigation("MaterialShape");
+                    b.Navigation("MaterialShape");
 
-                    _ = b.Navigation("MaterialSubtype");
+                    b.Navigation("MaterialSubtype");
 
-                    _ = b.Navigation("MaterialType");
+                    b.Navigation("MaterialType");
 
-                    _ = b.Navigation("ProducerRegion");
+                    b.Navigation("ProducerRegion");
 
-                    _ = b.Navigation("ProducerType");
+                    b.Navigation("ProducerType");
 
-                    _ = b.Navigation("UserSession");
+                    b.Navigation("UserSession");
                 });
 
             // The candidate campaign and the candidate commission are one-to-one and optional.
             // Deleting either one clears the matching id on the session and keeps the session.
-            _ = modelBuilder.Entity("Desktop.Model.UserSession", b =>
+            modelBuilder.Entity("Desktop.Model.UserSession", b =>
                 {
-                    _ = b.HasOne("Desktop.Model.Dictionaries.Campaign", "CandidateCampaign")
+                    b.HasOne("Desktop.Model.Dictionaries.Campaign", "CandidateCampaign")
                         .WithOne()
                         .HasForeignKey("Desktop.Model.UserSession", "CandidateCampaignId")
                         .OnDelete(DeleteBehavior.SetNull);
 
-                    _ = b.HasOne("Desktop.Model.Dictionaries.Commission", "CandidateCommission")
+                    b.HasOne("Desktop.Model.Dictionaries.Commission", "CandidateCommission")
                         .WithOne()
                         .HasForeignKey("Desktop.Model.UserSession", "CandidateCommissionId")
                         .OnDelete(DeleteBehavior.SetNull);
 
-                    _ = b.Navigation("CandidateCampaign");
+                    b.Navigation("CandidateCampaign");
 
-                    _ = b.Navigation("CandidateCommission");
+                    b.Navigation("CandidateCommission");
                 });
 
             // The entity is configured again here to declare the collection side. The calls add to
             // the same entity, so this matches the WithMany("Images") given on the file side.
-            _ = modelBuilder.Entity("Desktop.Model.Material", b =>
+            modelBuilder.Entity("Desktop.Model.Material", b =>
                 {
-                    _ = b.Navigation("Images");
+                    b.Navigation("Images");
                 });
 
-            _ = modelBuilder.Entity("Desktop.Model.UserSession", b =>
+            modelBuilder.Entity("Desktop.Model.UserSession", b =>
                 {
-                    _ = b.Navigation("Materials");
+                    b.Navigation("Materials");
                 });
         }
     }
