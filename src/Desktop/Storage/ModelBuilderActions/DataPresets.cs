@@ -53,7 +53,7 @@ public static class DataPresets
         #region Вид агитационного материала
         // The subtype codes are not contiguous: they skip 13 and 14 and run 4 to 12 and then 15 to
         // 29, so code must not treat Code as an index.
-        var printedMaterialSubtype = new MaterialSubtype()
+        var brochureMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("486db918-71af-4a0b-b704-8116acc13037"),
             Code = 4,
@@ -88,7 +88,7 @@ public static class DataPresets
             Name = "Наклейка (стикер)",
         };
 
-        var promotionMaterialSubtype = new MaterialSubtype()
+        var announcementMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("d48c1651-16cb-45cf-82b4-e299c578063b"),
             Code = 9,
@@ -118,7 +118,7 @@ public static class DataPresets
 
         // This one and the Code 24 subtype both carry billboard names, but they are separate rows
         // tied to different material types.
-        var roadMaterialSubtype = new MaterialSubtype()
+        var billboardMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("757136ed-f68c-403c-94a0-94839734ef23"),
             Code = 15,
@@ -155,7 +155,7 @@ public static class DataPresets
 
         // "Другой" is the only subtype shared by all four material types: it has Code 20 and
         // appears in the link table under every type.
-        var otherPrintMaterialSubtype = new MaterialSubtype()
+        var otherMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("3e7d20b1-454c-4f16-8fe9-a1c9a4fb05da"),
             Code = 20,
@@ -183,7 +183,7 @@ public static class DataPresets
             Name = "Аудиоролик",
         };
 
-        var advertMaterialSubtype = new MaterialSubtype()
+        var outdoorBillboardMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("14d4e1f8-ce05-4144-b35d-efa0395660dc"),
             Code = 24,
@@ -218,7 +218,7 @@ public static class DataPresets
             Name = "Флаг, вымпел, шарик",
         };
 
-        var postMaterialSubtype = new MaterialSubtype()
+        var advertStructureMaterialSubtype = new MaterialSubtype()
         {
             Id = new Guid("e0e5f9ea-5f3c-4dc7-a4d8-1256bc65413a"),
             Code = 29,
@@ -229,19 +229,19 @@ public static class DataPresets
         // foreign key that points to nothing.
         modelBuilder.Entity<MaterialSubtype>().HasData(new[]
         {
-            printedMaterialSubtype, bookletMaterialSubtype, calendarMaterialSubtype, flyerMaterialSubtype,
-            stickerMaterialSubtype, promotionMaterialSubtype, cardMaterialSubtype, posterMaterialSubtype,
-            inviteMaterialSubtype, roadMaterialSubtype, newsletterMaterialSubtype, envelopeMaterialSubtype,
-            letterMaterialSubtype, awardMaterialSubtype, otherPrintMaterialSubtype, bannerMaterialSubtype,
-            videoMaterialSubtype, audioMaterialSubtype, advertMaterialSubtype, souvenirMaterialSubtype,
-            medalMaterialSubtype, clothesMaterialSubtype, flagMaterialSubtype, postMaterialSubtype
+            brochureMaterialSubtype, bookletMaterialSubtype, calendarMaterialSubtype, flyerMaterialSubtype,
+            stickerMaterialSubtype, announcementMaterialSubtype, cardMaterialSubtype, posterMaterialSubtype,
+            inviteMaterialSubtype, billboardMaterialSubtype, newsletterMaterialSubtype, envelopeMaterialSubtype,
+            letterMaterialSubtype, awardMaterialSubtype, otherMaterialSubtype, bannerMaterialSubtype,
+            videoMaterialSubtype, audioMaterialSubtype, outdoorBillboardMaterialSubtype, souvenirMaterialSubtype,
+            medalMaterialSubtype, clothesMaterialSubtype, flagMaterialSubtype, advertStructureMaterialSubtype
         });
         #endregion
 
         #region Вид лица, изготовившего агитационный материал
         // Producer codes start at 1, while shape and customer codes start at 0, so Code 0 is not a
         // shared default across these lists.
-        var passivePoly = new ProducerType()
+        var printingOrganization = new ProducerType()
         {
             Id = new Guid("206c869a-e159-4b6b-98df-06eec97b523d"),
             Code = 1,
@@ -255,21 +255,21 @@ public static class DataPresets
             Name = "Индивидуальный предприниматель",
         };
 
-        var activeParticipant = new ProducerType()
+        var participant = new ProducerType()
         {
             Id = new Guid("5734875a-74c1-4852-8345-dd24b7c855c4"),
             Code = 3,
             Name = "Участник избирательного, референдумного процесса",
         };
 
-        var activePerson = new ProducerType()
+        var otherPerson = new ProducerType()
         {
             Id = new Guid("8beb191f-1b39-43b5-97e5-f312e2e50105"),
             Code = 4,
             Name = "Иной изготовитель, физическое лицо",
         };
 
-        var activeLegal = new ProducerType()
+        var otherLegalEntity = new ProducerType()
         {
             Id = new Guid("74c1c000-3107-490a-9cbc-249d4f397808"),
             Code = 5,
@@ -280,7 +280,7 @@ public static class DataPresets
         // material type.
         modelBuilder.Entity<ProducerType>().HasData(new[]
         {
-            passivePoly, businessman, activeParticipant, activePerson, activeLegal,
+            printingOrganization, businessman, participant, otherPerson, otherLegalEntity,
         });
         #endregion
 
@@ -359,7 +359,7 @@ public static class DataPresets
                 // Print holds fifteen subtypes, audiovisual three, audio two and "other" seven: 27
                 // rows in all, with the shared "Другой" subtype counted under each type.
                 MaterialTypeId = printedType.Id,
-                MaterialSubtypeId = printedMaterialSubtype.Id
+                MaterialSubtypeId = brochureMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -384,7 +384,7 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = printedType.Id,
-                MaterialSubtypeId = promotionMaterialSubtype.Id
+                MaterialSubtypeId = announcementMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -404,7 +404,7 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = printedType.Id,
-                MaterialSubtypeId = roadMaterialSubtype.Id
+                MaterialSubtypeId = billboardMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -429,7 +429,7 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = printedType.Id,
-                MaterialSubtypeId = otherPrintMaterialSubtype.Id
+                MaterialSubtypeId = otherMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -444,7 +444,7 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = audioVisual.Id,
-                MaterialSubtypeId = otherPrintMaterialSubtype.Id
+                MaterialSubtypeId = otherMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -454,12 +454,12 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = audio.Id,
-                MaterialSubtypeId = otherPrintMaterialSubtype.Id
+                MaterialSubtypeId = otherMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = otherType.Id,
-                MaterialSubtypeId = advertMaterialSubtype.Id
+                MaterialSubtypeId = outdoorBillboardMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
@@ -484,12 +484,12 @@ public static class DataPresets
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = otherType.Id,
-                MaterialSubtypeId = postMaterialSubtype.Id
+                MaterialSubtypeId = advertStructureMaterialSubtype.Id
             },
             new MaterialTypeMaterialSubtype
             {
                 MaterialTypeId = otherType.Id,
-                MaterialSubtypeId = otherPrintMaterialSubtype.Id
+                MaterialSubtypeId = otherMaterialSubtype.Id
             },
         });
 
@@ -501,7 +501,7 @@ public static class DataPresets
                 // Print has three producer kinds and each of the other three types has three,
                 // giving 12 rows; any new producer kind needs rows here or no type will offer it.
                 MaterialTypeId = printedType.Id,
-                ProducerTypeId = passivePoly.Id
+                ProducerTypeId = printingOrganization.Id
             },
             new MaterialTypeProducerType
             {
@@ -511,52 +511,52 @@ public static class DataPresets
             new MaterialTypeProducerType
             {
                 MaterialTypeId = printedType.Id,
-                ProducerTypeId = activeParticipant.Id
+                ProducerTypeId = participant.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audioVisual.Id,
-                ProducerTypeId = activeParticipant.Id
+                ProducerTypeId = participant.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audioVisual.Id,
-                ProducerTypeId = activePerson.Id
+                ProducerTypeId = otherPerson.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audioVisual.Id,
-                ProducerTypeId = activeLegal.Id
+                ProducerTypeId = otherLegalEntity.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audio.Id,
-                ProducerTypeId = activeParticipant.Id
+                ProducerTypeId = participant.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audio.Id,
-                ProducerTypeId = activePerson.Id
+                ProducerTypeId = otherPerson.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = audio.Id,
-                ProducerTypeId = activeLegal.Id
+                ProducerTypeId = otherLegalEntity.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = otherType.Id,
-                ProducerTypeId = activeParticipant.Id
+                ProducerTypeId = participant.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = otherType.Id,
-                ProducerTypeId = activePerson.Id
+                ProducerTypeId = otherPerson.Id
             },
             new MaterialTypeProducerType
             {
                 MaterialTypeId = otherType.Id,
-                ProducerTypeId = activeLegal.Id
+                ProducerTypeId = otherLegalEntity.Id
             },
         });
         #endregion
