@@ -89,7 +89,7 @@ namespace Desktop.Controllers
             .ToListAsync();
 
             // Keeps one material per full name, the one with the latest Created.
-            var materialsG = materials
+            var newestMaterials = materials
             .GroupBy(s => s.FullName)
             .Select(g => g.OrderByDescending(r => r.Created).First())
             .Select(m => m.Material);
@@ -100,7 +100,7 @@ namespace Desktop.Controllers
 
             // Lazy sequence; the region lookup runs when the response is serialised and can throw
             // there for an unknown region id.
-            var r = materialsG
+            var r = newestMaterials
                 .Select(
                       e => new ProducerInfoDTO
                       {

@@ -35,7 +35,7 @@ namespace Desktop.Controllers
         {
             var userSession = await importDictionaries.Import(path);
             return userSession == null
-                ? (UserSessionDTO) null
+                ? null
                 : new UserSessionDTO(userSession, 0);
         }
 
@@ -45,7 +45,7 @@ namespace Desktop.Controllers
         {
             var userSession = await importNotice.Import(Settings.RootDir, path);
             return userSession == null
-                ? (UserSessionDTO) null
+                ? null
                 : new UserSessionDTO(userSession, 0);
         }
 

@@ -399,16 +399,16 @@ namespace Desktop.Controllers
         [HttpDelete]
         public async Task<bool> DeleteFile(Guid id)
         {
-            var objects = _context.DigitalImages;
-            var obj = await objects.FirstOrDefaultAsync(o => o.Id == id);
+            var images = _context.DigitalImages;
+            var image = await images.FirstOrDefaultAsync(o => o.Id == id);
 
-            if (obj != null)
+            if (image != null)
             {
-                objects.Remove(obj);
+                images.Remove(image);
 
                 var result = await SaveChangesAsync();
 
-                DeleteImageFileFromFileSystem(obj);
+                DeleteImageFileFromFileSystem(image);
 
                 return result;
             }
@@ -555,28 +555,28 @@ namespace Desktop.Controllers
                 if (image == null)
                 {
                     // Если пришла пустой id - значит это новый файл и его нужно добавить
-                    var fullPath = !(imageInfo.Id != null) ? imageInfo.Path : Path.Combine(Settings.RootDir, imageInfo.Path);
+                    var fullPath = imageInfo.Id == null ? imageInfo.Path : Path.Combine(Settings.RootDir, imageInfo.Path);
 
                     FileInfo fileInfo = new FileInfo(fullPath);
 
-                    var directory = Path.Combine(materialDir, Path.GetFileName(imageInfo.Path));
+                    var destinationFilename = Path.Combine(materialDir, Path.GetFileName(imageInfo.Path));
 
-                    directory = FSHelper.EncodeFileName(Encoding.Default, Settings.ZipEncoding, directory);
+                    destinationFilename = FSHelper.EncodeFileName(Encoding.Default, Settings.ZipEncoding, destinationFilename);
 
                     if (type == DigitalImageType.Media && fileInfo.Length > 4194304)
                     {
                         //Если сейчас сохраняется медиафайл с прошлой страницы И ФАЙЛ БОЛЬШОЙ - сохранить в папку BigMedia
                         imageType = DigitalImageType.BigMedia;
-                        directory = Path.Combine(bigMediaDir, Path.GetFileName(imageInfo.Path));
+                        destinationFilename = Path.Combine(bigMediaDir, Path.GetFileName(imageInfo.Path));
                     }
 
-                    directory = FSHelper.GetFileNamePluPlusIfExistsPath(directory);
-                    directory = FSHelper.TrimFileName(directory);
+                    destinationFilename = FSHelper.GetFileNamePluPlusIfExistsPath(destinationFilename);
+                    destinationFilename = FSHelper.TrimFileName(destinationFilename);
 
-                    System.IO.File.Copy(Path.Combine(Settings.RootDir, imageInfo.Path), directory);
+                    System.IO.File.Copy(Path.Combine(Settings.RootDir, imageInfo.Path), destinationFilename);
 
-                    imageInfo.Name = Path.GetFileName(directory);
-                    imageInfo.Path = directory.Replace(Settings.RootDir, string.Empty).Trim('\\');
+                    imageInfo.Name = Path.GetFileName(destinationFilename);
+                    imageInfo.Path = destinationFilename.Replace(Settings.RootDir, string.Empty).Trim('\\');
 
                     image = new DigitalImage
                     {

@@ -57,7 +57,7 @@ namespace Desktop.Transfer
             var archiveDate = options?.ExportDate ?? DateTime.Now;
             // One timestamp, in yyyyMMddTHHmmss form, names both the folder prefix and the files.
             // For example, 2024-03-05 14:07:09 becomes 20240305T140709.
-            var loggerDir = archiveDate.ToString("yyyyMMddTHHmmss");
+            var currentDate = archiveDate.ToString("yyyyMMddTHHmmss");
 
             // 1) Магичеcкий подгруз + помечаем как выгруженное
             var userSession =
@@ -101,9 +101,9 @@ namespace Desktop.Transfer
             var campaignName = userSession.CandidateCampaign?.ShortName ?? userSession.CandidateCampaign?.Name;
             // Quotes are stripped from the participant, and a null campaign leaves empty parts in
             // the folder name.
-            var dir = $"{loggerDir} {campaignName} ({userSession.CandidateCampaign?.Date:dd-MM-yyyy}) {userSession.Participant?.Replace("\"", "")?.Trim()}";
+            var dir = $"{currentDate} {campaignName} ({userSession.CandidateCampaign?.Date:dd-MM-yyyy}) {userSession.Participant?.Replace("\"", "")?.Trim()}";
 
-            FileNames = new FileNames(targetPath, dir, loggerDir);
+            FileNames = new FileNames(targetPath, dir, currentDate);
 
             if (!Directory.Exists(FileNames.RootFull))
             {
@@ -163,17 +163,17 @@ namespace Desktop.Transfer
                 _logger.LogInformation("Materials to export: {@FilesCount}", toExport.Count());
 
                 // files of each material to zip
-                foreach (var add in toExport)
+                foreach (var material in toExport)
                 {
                     // Small and Media files go to the archive root. Big and BigMedia files go
                     // under BigFiles, payments under PaymentFiles and agreements under
                     // AgreementFiles.
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.Small), null, compressionLevel);
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.Media), null, compressionLevel);
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.Big), "BigFiles", compressionLevel);
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.BigMedia), "BigFiles", compressionLevel);
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.Payment), "PaymentFiles", compressionLevel);
-                    ZipFilesFromPaths(archive, add.Images.Where(e => e.Type == DigitalImageType.Agreement), "AgreementFiles", compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.Small), null, compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.Media), null, compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.Big), "BigFiles", compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.BigMedia), "BigFiles", compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.Payment), "PaymentFiles", compressionLevel);
+                    ZipFilesFromPaths(archive, material.Images.Where(e => e.Type == DigitalImageType.Agreement), "AgreementFiles", compressionLevel);
                 }
 
                 var noticeXml = BuildNoticeXml(userSession, toExport);
@@ -373,10 +373,10 @@ namespace Desktop.Transfer
         /// </summary>
         private void ZipFilesFromPaths(ZipArchive archive, IEnumerable<DigitalImage> images, string? root = null, CompressionLevel? compressionLevel = null)
         {
-            foreach (var add in images)
+            foreach (var image in images)
             {
-                var internalPath = add.Path;
-                var fileName = Path.GetFileName(add.Path);
+                var internalPath = image.Path;
+                var fileName = Path.GetFileName(image.Path);
                 var newPath = root == null ? fileName : Path.Combine(root, fileName);
 
                 var entry = compressionLevel == null ? archive.CreateEntry(newPath) : archive.CreateEntry(newPath, compressionLevel.Value);
@@ -387,7 +387,7 @@ namespace Desktop.Transfer
                     fileStream.CopyTo(entryStream);
                     // This changes only the in-memory entity, since the session was loaded
                     // untracked. Later XML and JSON see the new path.
-                    add.Path = newPath;
+                    image.Path = newPath;
                 }
             }
         }

@@ -53,9 +53,7 @@ namespace Desktop.Transfer
             var commissions = LoadSessionData<Commission[]>(archive, "Data\\commissions.json");
             var subjects = LoadSessionData<SubjectRF[]>(archive, "Data\\subjectsRF.json");
 
-            var root = rootDir;
-
-            var rootDirectory = Directory.CreateDirectory(Path.Combine(root, userSession.Id.ToString()));
+            var rootDirectory = Directory.CreateDirectory(Path.Combine(rootDir, userSession.Id.ToString()));
 
             // Small and Media share Files, and Big and BigMedia share BigFiles; CreateSubdirectory
             // returns the existing folder when it is called a second time.
@@ -179,14 +177,14 @@ namespace Desktop.Transfer
         /// </summary>
         private void UpdateDictionary<T>(IEnumerable<T> values) where T : BaseEntity
         {
-            var cache = _context
+            var storedIds = _context
                 .Set<T>()
                 .Select(x => x.Id)
                 .ToHashSet();
-            var neu = values.Where(x => !cache.Contains(x.Id));
-            var upd = values.Where(x => cache.Contains(x.Id));
-            _context.Set<T>().AddRange(neu);
-            _context.Set<T>().UpdateRange(upd);
+            var added = values.Where(x => !storedIds.Contains(x.Id));
+            var updated = values.Where(x => storedIds.Contains(x.Id));
+            _context.Set<T>().AddRange(added);
+            _context.Set<T>().UpdateRange(updated);
         }
 
         private async Task DeletePreviousImportedData()
