@@ -10,7 +10,7 @@ namespace ZalleVo;
 
 public partial class Lounge
 {
-    private sealed partial class du
+    private sealed partial class LoginForm
     {
         public StackPanel stack = null!;
         public Window w = null!;
@@ -53,7 +53,7 @@ public partial class Lounge
             // 입력을 바꾸면 해당 서버의 저장된 로그인 정보도 지웁니다.
             try { LoginSettings.Save("", lounge.server, false, null); } catch { }
         }
-        internal async void SubmitClick(object c, RoutedEventArgs e) { await Submit(registering); }
+        internal async void SubmitClick(object c, RoutedEventArgs e) { await Connect(registering); }
         internal void ToggleMode(object c, RoutedEventArgs e)
         {
             // The name field and its label are shown only while signing up. Login mode collapses
@@ -70,7 +70,7 @@ public partial class Lounge
             // Marking Enter handled stops further handling of the key. Submit then runs in
             // whichever mode is active.
             e.Handled = true;
-            await Submit(registering);
+            await Connect(registering);
         }
     }
 }

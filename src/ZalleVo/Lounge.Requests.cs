@@ -222,7 +222,7 @@ namespace ZalleVo
                 Topmost = true,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
-            dm menu = new() { abd = this, w = w };
+            MenuScope menu = new() { lounge = this, w = w };
             StackPanel p = new() { Margin = new(15) }; w.Content = new ScrollViewer { Content = p };
             p.Children.Add(new TextBlock { Text = "유저 닉네임 · " + snapshot.Me.Name, TextWrapping = TextWrapping.Wrap });
             p.Children.Add(Button("업데이트 확인 · 0.8.32", async (_, _) => await ClientUpdate.Check(this)));

@@ -28,8 +28,8 @@ public partial class Lounge : Window
 
         internal void SaveDisplay(object c, RoutedEventArgs e)
         {
-            wi.display.RoomScale = scale.Value; wi.display.PeerOffsetY = offset.Value;
-            wi.display.PeerOffsetX=offsetX.Value;wi.display.PeerExposure = wk();wi.ApplyDisplay(window);
+            lounge.display.RoomScale = scale.Value; lounge.display.PeerOffsetY = offset.Value;
+            lounge.display.PeerOffsetX=offsetX.Value;lounge.display.PeerExposure = exposure();lounge.ApplyDisplay(window);
         }
 
         internal void CloseWindow(object c,RoutedEventArgs e)
@@ -48,7 +48,7 @@ public partial class Lounge : Window
         {
             // A message is recent only if this member sent it within the last 5 minutes, under the
             // member's current character or with no character at all.
-            if (msg.UserId == member.Id && (msg.CharacterId.Length==0||msg.CharacterId==member.CharacterId)) return (scope.wi.Clock - msg.At).TotalMinutes < 5;
+            if (msg.UserId == member.Id && (msg.CharacterId.Length==0||msg.CharacterId==member.CharacterId)) return (scope.lounge.Clock - msg.At).TotalMinutes < 5;
             return false;
         }
     }
@@ -182,9 +182,9 @@ public partial class Lounge : Window
                 StackPanel panel = new StackPanel { Margin = new System.Windows.Thickness(0, 5, 0, 8), Tag = "character:" + item.character.Id };
                 panel.Children.Add(new TextBlock { Text = item.character.Name + (item.character.Id == owner.RoomMe.CharacterId ? " · 선택됨" : ""), FontWeight = System.Windows.FontWeights.Bold });
                 StackPanel buttons = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
-                buttons.Children.Add(Lounge.Button("선택", new System.Windows.RoutedEventHandler(item.SelectCharacter)));
-                buttons.Children.Add(Lounge.Button("이름 / 이미지", new System.Windows.RoutedEventHandler(item.EditCharacter)));
-                buttons.Children.Add(Lounge.Button("배율 / 위치 / 노출 영역", new System.Windows.RoutedEventHandler(item.EditDisplayOptions)));
+                buttons.Children.Add(Lounge.Button("선택", item.SelectCharacter));
+                buttons.Children.Add(Lounge.Button("이름 / 이미지", item.EditCharacter));
+                buttons.Children.Add(Lounge.Button("배율 / 위치 / 노출 영역", item.EditDisplayOptions));
                 panel.Children.Add(buttons);
                 list.Children.Add(panel);
             }
