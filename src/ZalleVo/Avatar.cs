@@ -27,7 +27,7 @@ public static class Avatar
         try
         {
             var data = Convert.FromBase64String(DefaultCharacter.Resolve(member, emotion, speaking));
-            var gif = data.Length >= 3 && data[0] == 71 && data[1] == 73 && data[2] == 70;
+            var gif = data.Length >= 3 && data[0] == 'G' && data[1] == 'I' && data[2] == 'F';
             if (gif && DefaultCharacter.Animate(member, emotion, speaking)) GifAnimation.Attach(image, data, active);
             else image.Source = Still(data, active);
         }

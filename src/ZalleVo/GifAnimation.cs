@@ -58,7 +58,7 @@ internal static class GifAnimation
     {
         using var stream = new MemoryStream(bytes);
         var decoder = new GifBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-        if (decoder.Frames.Count < 1 || decoder.Frames.Count > 200) throw new InvalidDataException("GIF 프레임이 너무 많습니다.");
+        if (decoder.Frames.Count < 1 || decoder.Frames.Count > ImageUploadLimits.MaxFrames) throw new InvalidDataException("GIF 프레임이 너무 많습니다.");
         // Bytes 6 and 8 of a GIF header hold the logical screen width and height.
         var logicalWidth = BitConverter.ToUInt16(bytes, 6);
         var logicalHeight = BitConverter.ToUInt16(bytes, 8);
@@ -73,19 +73,19 @@ internal static class GifAnimation
             // Counts source pixels across all frames, so many small frames are limited as well as
             // a few large ones.
             logicalPixels += (long)frame.PixelWidth * frame.PixelHeight;
-            if (logicalPixels > 30_000_000) throw new InvalidDataException("GIF 프레임이 너무 큽니다.");
+            if (logicalPixels > ImageUploadLimits.MaxDecodedFramePixels) throw new InvalidDataException("GIF 프레임이 너무 큽니다.");
             var metadata = frame.Metadata as BitmapMetadata;
-            int X(string path, int fallback = 0)
+            int Query(string path, int fallback = 0)
             {
                 try { return Convert.ToInt32(metadata?.GetQuery(path) ?? fallback); }
                 catch { return fallback; }
             }
-            var x = (int)Math.Round(X("/imgdesc/Left") * frameScaleX);
-            var y = (int)Math.Round(X("/imgdesc/Top") * frameScaleY);
+            var x = (int)Math.Round(Query("/imgdesc/Left") * frameScaleX);
+            var y = (int)Math.Round(Query("/imgdesc/Top") * frameScaleY);
             // Edges are rounded, not the width, so adjacent frames meet without gaps. Left 3 and
             // width 5 at 0.5 give x=2 and right=4, so the width is 2.
-            var right = (int)Math.Round((X("/imgdesc/Left") + frame.PixelWidth) * frameScaleX);
-            var bottom = (int)Math.Round((X("/imgdesc/Top") + frame.PixelHeight) * frameScaleY);
+            var right = (int)Math.Round((Query("/imgdesc/Left") + frame.PixelWidth) * frameScaleX);
+            var bottom = (int)Math.Round((Query("/imgdesc/Top") + frame.PixelHeight) * frameScaleY);
             // Prevents a zero-sized bitmap when a tiny frame rounds away.
             var targetWidth = Math.Max(1, right - x);
             var targetHeight = Math.Max(1, bottom - y);
@@ -107,7 +107,7 @@ internal static class GifAnimation
             output += pixels.Length;
             // The GIF delay is in hundredths of a second. A missing value gives 100 ms, and
             // anything under 20 ms is raised to 20, so 3 becomes 30 ms and 1 becomes 20 ms.
-            steps.Add(new(sourceBitmap, new(x, y, targetWidth, targetHeight), Math.Max(20, X("/grctlext/Delay", 10) * 10), X("/grctlext/Disposal")));
+            steps.Add(new(sourceBitmap, new(x, y, targetWidth, targetHeight), Math.Max(20, Query("/grctlext/Delay", 10) * 10), Query("/grctlext/Disposal")));
         }
         return new(width, height, steps.ToArray(), output);
     }
@@ -143,7 +143,7 @@ internal static class GifAnimation
             originalWidth = BitConverter.ToUInt16(bytes, 6);
             originalHeight = BitConverter.ToUInt16(bytes, 8);
             // 해상도만으로 디코딩 비용과 픽셀 크기를 제한한다. 화면에서 작아도 원본은 선명해야 한다.
-            if (originalWidth < 1 || originalHeight < 1 || originalWidth > 2048 || originalHeight > 2048) throw new InvalidDataException("GIF 해상도가 너무 큽니다.");
+            if (originalWidth < 1 || originalHeight < 1 || originalWidth > ImageUploadLimits.MaxDimension || originalHeight > ImageUploadLimits.MaxDimension) throw new InvalidDataException("GIF 해상도가 너무 큽니다.");
             timer = new(DispatcherPriority.Background, image.Dispatcher);
             timer.Tick += (_, _) =>
             {

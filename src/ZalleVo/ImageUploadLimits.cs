@@ -23,7 +23,7 @@ public static class ImageUploadLimits
             throw new InvalidDataException(LimitMessage);
 
         // The length check keeps the two-byte reads at offsets 6 and 8 inside the array.
-        bool gif = bytes.Length >= 13 && bytes[0] == 71 && bytes[1] == 73 && bytes[2] == 70;
+        bool gif = bytes.Length >= 13 && bytes[0] == 'G' && bytes[1] == 'I' && bytes[2] == 'F';
         // For a GIF, the logical screen size from the header is the canvas. Other formats use the
         // first frame.
         var width = gif ? BitConverter.ToUInt16(bytes, 6) : decoder.Frames[0].PixelWidth;

@@ -18,11 +18,11 @@ public partial class Lounge:Window {
     /// Fetches avatar images for the visible room's members, the current user and, outside home
     /// mode, recent direct-message partners. Images are cached as base64 strings.
     /// </summary>
-    private async Task LoadAvatarAssets(Snapshot value) { value.Me.Typing = InputTyping; var rooms = homeMode ? value.Rooms.FirstOrDefault(r => r.Direct) : value.Rooms.FirstOrDefault(r => r.Id == (selected ?? "")) ?? value.Rooms.FirstOrDefault();
+    private async Task LoadAvatarAssets(Snapshot value) { value.Me.Typing = InputTyping; var room = homeMode ? value.Rooms.FirstOrDefault(r => r.Direct) : value.Rooms.FirstOrDefault(r => r.Id == (selected ?? "")) ?? value.Rooms.FirstOrDefault();
         // At most eight unblocked members plus the current user, kept as a set so duplicates
         // collapse.
-        var wanted = (rooms?.Members.Where(m => !m.Blocked).Take(8) ?? Enumerable.Empty<Member>()).Append(value.Me).Select(m => m.Id).ToHashSet();
-        var selectedMembers = (rooms?.Members.Where(m => wanted.Contains(m.Id)) ?? Enumerable.Empty<Member>()).Append(value.Me).Concat(homeMode ? Enumerable.Empty<Member>() : value.Rooms.Where(r => r.Direct).OrderByDescending(r=>r.At).Take(5).Select(r=>r.Members.FirstOrDefault()).OfType<Member>());
+        var wanted = (room?.Members.Where(m => !m.Blocked).Take(8) ?? Enumerable.Empty<Member>()).Append(value.Me).Select(m => m.Id).ToHashSet();
+        var selectedMembers = (room?.Members.Where(m => wanted.Contains(m.Id)) ?? Enumerable.Empty<Member>()).Append(value.Me).Concat(homeMode ? Enumerable.Empty<Member>() : value.Rooms.Where(r => r.Direct).OrderByDescending(r=>r.At).Take(5).Select(r=>r.Members.FirstOrDefault()).OfType<Member>());
         // The cache key includes server, character and revision, so a new revision or a switch of
         // server fetches fresh bytes.
         foreach (var g in selectedMembers.GroupBy(m => m.Id)) { var sample = g.First(); foreach (var kind in sample.AvatarKinds) { var key = $"{server}/{sample.Id}/{sample.CharacterId}/{sample.AvatarRevision}/{kind}";

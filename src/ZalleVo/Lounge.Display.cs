@@ -28,11 +28,11 @@ public partial class Lounge : Window
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 8, 0, 0)
         });
-        var scale = CharacterSlider(panel, "캐릭터 배율 (0.5~10배)", 0.5, 10,
+        var scale = CharacterSlider(panel, "캐릭터 배율 (0.5~10배)", DisplaySettings.MinCharacterScale, DisplaySettings.MaxCharacterScale,
             display.RoomScale, "display-peer-scale");
-        var offset = CharacterSlider(panel, "캐릭터 상하 위치 (-300~300px)", -300, 300,
+        var offset = CharacterSlider(panel, "캐릭터 상하 위치 (-300~300px)", DisplaySettings.MinCharacterOffset, DisplaySettings.MaxCharacterOffset,
             display.PeerOffsetY, "display-peer-offset");
-        var offsetX = CharacterSlider(panel, "캐릭터 좌우 위치 (-300~300px)", -300, 300,
+        var offsetX = CharacterSlider(panel, "캐릭터 좌우 위치 (-300~300px)", DisplaySettings.MinCharacterOffset, DisplaySettings.MaxCharacterOffset,
             display.PeerOffsetX, "display-peer-offset-x");
         panel.Children.Add(new TextBlock
         {
